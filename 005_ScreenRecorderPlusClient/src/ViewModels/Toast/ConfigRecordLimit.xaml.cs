@@ -1,0 +1,19 @@
+using ScreenRecorderPlus.Client.Classes;
+using System.Windows.Controls;
+
+namespace ScreenRecorderPlus.Client.ViewModels.Toast
+{
+    /// <summary>
+    /// ConfigRecordLimit.xaml 的交互逻辑
+    /// </summary>
+    public partial class ConfigRecordLimit : UserControl
+    {
+        /// <summary>
+        /// Only loads the XAML markup; no logic lives here.
+        /// </summary>
+        public ConfigRecordLimit()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ScreenRecorderPlus.EasyPay.Enums
+{
+    /// <summary>
+    /// 支付功能的枚举类
+    /// </summary>
+    public class EasyPayEnums
+    {
+
+    }
+}
