@@ -123,6 +123,7 @@ namespace ScreenRecorderPlus.Client
                     ABTest aBTest = new ABTest();
                     aBTest.SureDelegate += new ABTest.ActiveDelegate(this.ActiveShowAction);
                     aBTest.ABRouleConfig();
+                    new RenewConfig().ABRouleConfig();
                     this.GetCloudPriceConfig();
                 }
                 catch (Exception) { }

@@ -36,5 +36,16 @@ namespace ScreenRecorderPlus.Client.ViewModels
         /// 选项值
         /// </summary>
         public int Option { get; set; }
+
+        /// <summary>
+        /// Whether the item shows in its list (MP3 only in the audio-only mode).
+        /// </summary>
+        public bool Visible
+        {
+            get { return visible; }
+            set { visible = value; RaisePropertyChanged(() => Visible); }
+        }
+
+        bool visible = true;
     }
 }

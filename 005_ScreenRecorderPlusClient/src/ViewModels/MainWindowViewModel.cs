@@ -784,6 +784,14 @@ namespace ScreenRecorderPlus.Client.ViewModels
             IsStartHotKey = false;
         }
 
+        /// <summary>
+        /// The pause as the floating window calls it, naming its source.
+        /// </summary>
+        public void DoPauseRecord(string source)
+        {
+            DoPauseRecord();
+        }
+
         //继续录制
         private void ContinueRecord()
         {
