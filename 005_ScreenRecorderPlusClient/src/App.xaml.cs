@@ -24,7 +24,6 @@ namespace ScreenRecorderPlus.Client
             base.OnStartup(e);
             DispatcherHelper.Initialize();
             PaymentConfig.ServicesPlatform = PayServicesPlatform.ScreenPlus;
-            PaymentConfig.PACKAGE_NAME = "ScreenRecorderPlus";
             LanguageService.Instance.Language = SettingConfigSingletonProvider.GetInstance.Language;
             ViewSingletonProvider.GetInstance.GroupName = ABTestHelper.GetTimeLimitedGroup(new Random().Next(100));
         }

@@ -24,8 +24,6 @@ namespace ScreenRecorderPlus.Client
     using ScreenRecorderPlus.Client.Classes.ABTest.SemData;
     using ScreenRecorderPlus.Client.Classes.LocatConfig;
     using ScreenRecorderPlus.Client.Classes.NetPowHelp;
-    using ScreenRecorderPlus.Client.Classes.Shortcut;
-    using ScreenRecorderPlus.Client.Classes.ViewModels;
     using ScreenRecorderPlus.Client.ViewModels;
     using ScreenRecorderPlus.Client.Views;
     using ScreenRecorderPlus.Client.Views.Tools;
@@ -259,7 +257,7 @@ namespace ScreenRecorderPlus.Client
                 ViewSingletonProvider.GetInstance.SourcePayment = "directpurchase";
             }
 
-            NetPowAnalysisManager.ReportPurchase((NetPowAnalysisUnite.MsgModels.PurchaseEventParamModel.PurchaseCategory)req, amount, unit, channel, orderNo, suc, ViewSingletonProvider.GetInstance.SourcePayment);
+            NetPowAnalysisManager.ReportPurchase((NetPowAnalysis.MsgModels.PurchaseCategory)req, amount, unit, channel, orderNo, suc, ViewSingletonProvider.GetInstance.SourcePayment);
             this.SendNewDataBuriedPoint("录屏-Vip页面-购买成功");
 
             // With AB group "b", ScreenPlusB360 skips the SEM purchase conversion. ReportSemBD
@@ -329,7 +327,7 @@ namespace ScreenRecorderPlus.Client
             {
                 List<KeyValuePair<string, object>> kalist = new List<KeyValuePair<string, object>>();
                 kalist.Add(new KeyValuePair<string, object>("statue", statue));
-                kalist.Add(new KeyValuePair<string, object>("statue", reson));
+                kalist.Add(new KeyValuePair<string, object>("reson", reson));
                 NetPowAnalysisManager.ReportCustomEvent(eventName, kalist);
             }
             catch (Exception ex) { }

@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using HandyControl.Controls;
 using HandyControl.Tools.Extension;
-using MediaInfoDotNet;
 using Microsoft.Win32;
 using NetPowAnalysisUnite;
 using System;
@@ -30,15 +29,12 @@ using ScreenRecorderPlus.Core.Service.Tencent;
 using ScreenRecorderPlus.Core.Utils;
 
 using GoogleAnalysis.Shared;
-using ScreenRecorderPlus.Client.ViewModels.User;
-using ScreenRecorderPlus.Client.ViewModels.MusicPage;
 using ScreenRecorderPlus.Client.ViewModels.Toast;
 using ScreenRecorderPlus.EasyPay;
 using ScreenRecorderPlus.Client.Views;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.Client.ViewModels.Tools.DoubleEleven;
 using ScreenRecorderPlus.Client.Views.Tools.DoubleEleven;
-using ScreenRecorderPlus.Client.Views.Toast;
 
 namespace ScreenRecorderPlus.Client.ViewModels
 {

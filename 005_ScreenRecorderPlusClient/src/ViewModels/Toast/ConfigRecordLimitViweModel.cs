@@ -9,7 +9,6 @@ using ScreenRecorderPlus.Core.Common;
 using System;
 using System.Windows;
 
-using static ScreenRecorderPlus.Client.Classes.CaptureVideo;
 
 namespace ScreenRecorderPlus.Client.ViewModels.Toast
 {

@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.Messaging;
 using HandyControl.Tools.Extension;
 using ScreenRecorderPlus.Client.Classes.ABTest;
 using ScreenRecorderPlus.Client.Classes.NetPowHelp;
-using ScreenRecorderPlus.Client.Ioc;
 using ScreenRecorderPlus.EasyPay;
 using ScreenRecorderPlus.EasyPay.Configs;
 using System;
