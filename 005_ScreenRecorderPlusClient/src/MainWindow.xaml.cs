@@ -15,8 +15,6 @@ namespace ScreenRecorderPlus.Client
     using GoogleAnalysis.Shared;
     using HandyControl.Data;
     using NetPowAnalysisUnite;
-    using NetPowAnalysisUnite.MsgModels;
-    using NetPowAnalysisUnite.Utils;
     using NetPow_UserFeedBack;
     using ScreenRecorderPlus.Client.Classes;
     using ScreenRecorderPlus.Client.Classes.ABTest;
@@ -97,8 +95,8 @@ namespace ScreenRecorderPlus.Client
             await EasyPayHelper.CheckLoginState();
 
             bool isFirst = SettingConfigSingletonProvider.GetInstance.IsFirst;
-            var installTime = Utils.GetInstallTime();
-            var updateTime = Utils.GetUpdateTime();
+            var installTime = EasyPay.Classes.Utils.GetInstallTime();
+            var updateTime = EasyPay.Classes.Utils.GetUpdateTime();
 
             // SEM setup, the AB test and cloud price config only run for the listed platforms. Any
             // exception is swallowed so the launch report below still goes out.

@@ -17,15 +17,12 @@ using System.Windows;
 using ScreenRecorderPlus.Client.Classes;
 using ScreenRecorderPlus.Client.Classes.ABTest;
 using ScreenRecorderPlus.Client.Classes.NetPowHelp;
-using ScreenRecorderPlus.Client.Enums;
 using ScreenRecorderPlus.Client.Views.Tools;
 using ScreenRecorderPlus.Core.Configs;
 using ScreenRecorderPlus.Core.Classes;
 using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.Core.Helpers.HotKeys;
-using ScreenRecorderPlus.Core.Properties;
 using ScreenRecorderPlus.Core.Record;
-using ScreenRecorderPlus.Core.Service.Tencent;
 using ScreenRecorderPlus.Core.Utils;
 
 using GoogleAnalysis.Shared;

@@ -1,5 +1,4 @@
 using ScreenRecorderPlus.Core.Utils;
-using ScreenRecorderPlus.Core.Utils.Devices;
 using ScreenRecorderPlus.EasyPay;
 using ScreenRecorderPlus.EasyPay.Configs;
 using System;

@@ -4,7 +4,6 @@ using HandyControl.Tools.Extension;
 
 using ScreenRecorderPlus.Client.Classes;
 using ScreenRecorderPlus.Client.Classes.NetPowHelp;
-using ScreenRecorderPlus.Core.Common;
 
 using System;
 using System.Windows;

@@ -10,19 +10,15 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Text;
 using ScreenRecorderPlus.EasyPay;
-using ScreenRecorderPlus.Core.Classes.Statics;
 using Newtonsoft.Json.Linq;
-using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using RestSharp;
-using Microsoft.Extensions.Configuration;
 using System.IO;
 using ScreenRecorderPlus.EasyPay.Classes;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Net;
 using System.Security.Cryptography;
-using ScreenRecorderPlus.Client.Classes.AppConfig;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 
 namespace ScreenRecorderPlus.Client.ViewModels.Toast
