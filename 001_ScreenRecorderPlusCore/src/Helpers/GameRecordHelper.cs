@@ -13,7 +13,7 @@ namespace ScreenRecorderPlus.Core.Helpers
         public static List<RecordingSourceBase> CreateRecordingSources()
         {
             var sourcesToRecord = new List<RecordingSourceBase>();
-            Recorder.GetDisplays().ToList()
+            ScreenRecorderLib.Recorder.GetDisplays().ToList()
                 .ForEach(d => sourcesToRecord.Add(
                     new DisplayRecordingSource(d.DeviceName)
                     {

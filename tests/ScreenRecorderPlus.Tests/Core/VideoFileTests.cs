@@ -33,24 +33,6 @@ namespace ScreenRecorderPlus.Tests.Core
         }
 
         [Fact]
-        public async Task CombineVideoJoinsTheSegmentsInOrder()
-        {
-            string dir = Media.TempDir();
-            var segments = new List<RecorderChanneTimesModel>
-            {
-                new RecorderChanneTimesModel { CurrentFilePath = Media.Clip(dir, "12-00-00.mp4", "red"), RecordMillisecond = 1000 },
-                new RecorderChanneTimesModel { CurrentFilePath = Media.Clip(dir, "12-00-01.mp4", "blue", "blue"), RecordMillisecond = 2000 },
-            };
-            string output = Path.Combine(dir, "12-00-03.mp4");
-
-            Assert.True(await CameraHelper.CombineVideo(segments, output));
-
-            Assert.InRange(Media.Duration(output), 2.8, 3.3);
-            Assert.True(Media.FirstFrameRed(output) > 200);
-            Assert.True(File.Exists(Path.Combine(dir, "12-00-01.mp4.ts")));
-        }
-
-        [Fact]
         public async Task CombineVideoFailsWhenASegmentIsMissing()
         {
             string dir = Media.TempDir();

@@ -19,6 +19,8 @@ namespace ScreenRecorderPlus.Core.Record.Audio
         /// 捕获完成标志
         /// </summary>
         public bool CaptureComplete { get; set; }
+        /// <summary>Peak level (0 to 1) of each recorded buffer.</summary>
+        public event Action<float> SoundWaveChanged;
         public WasapiCaptureProvider()
         {
             //创建录制对象
@@ -32,15 +34,16 @@ namespace ScreenRecorderPlus.Core.Record.Audio
                 // Buffers arriving while recording is paused are dropped, so the file has no
                 // paused time in it.
                 if (RecordingConfig.GetRecordStatus == RecordStatus.Recording) MicWriter.Write(a.Buffer, 0, a.BytesRecorded);
+                SoundWaveChanged?.Invoke(LoopbackCaptureProvider.Peak(WaveIn.WaveFormat, a));
 
             };
             //指定录制结束时执行事件
             WaveIn.RecordingStopped += (s, a) =>
             {
-                // The flag is set before the writer closes, so a waiting mixer can open the file
-                // before it is finished.
-                CaptureComplete = true;
+                // The writer is closed before the flag is set, so a waiting mixer opens a
+                // finished file.
                 MicWriter.Dispose();
+                CaptureComplete = true;
                 WaveIn.Dispose();
                 Dispose();
             };

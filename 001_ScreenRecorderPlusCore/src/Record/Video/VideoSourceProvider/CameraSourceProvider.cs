@@ -95,8 +95,8 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
         /// </summary>
         public void Start()
         {
-            // The file name ends in "Screen.mp4" and uses the camera's own frame rate and bit
-            // count.
+            // The file name ends in "Screen.mp4" and uses the camera's own frame rate and the bit
+            // rate of the selected quality.
             VideoWriter = new VideoFileWriter();
             lock (obj)
             {
@@ -106,7 +106,7 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
                 this.RecordRegion.Height,
                 (VideoSource as VideoCaptureDevice).VideoResolution.AverageFrameRate,
                 VideoCodec.MPEG4,
-                (VideoSource as VideoCaptureDevice).VideoResolution.BitCount);
+                RecordingConfig.SelectedBitRate);
             }
             // The pause span is reset before the begin time is taken, so the first frame's
             // timestamp starts near zero.

@@ -21,7 +21,7 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
         public IVideoSource VideoSource { get; set; }
         public VideoFileWriter VideoWriter { get;set; }
 
-        private Recorder _rec;
+        private ScreenRecorderLib.Recorder _rec;
         public RecorderOptions RecorderOptions { get; } = RecorderOptions.Default;
         public void Continue()
         {
@@ -65,6 +65,7 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
                     RecorderOptions.AudioOptions.IsAudioEnabled = true;
                     RecorderOptions.AudioOptions.AudioInputDevice = "";
                     RecorderOptions.AudioOptions.IsInputDeviceEnabled = true;
+                    RecorderOptions.AudioOptions.IsOutputDeviceEnabled = false;
                     break;
                 case 3:
                     RecorderOptions.AudioOptions.IsAudioEnabled = true;
@@ -107,7 +108,7 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
             }
             RecorderOptions.VideoEncoderOptions.IsHardwareEncodingEnabled = true;
             RecorderOptions.VideoEncoderOptions.IsMp4FastStartEnabled = true;
-            _rec = Recorder.CreateRecorder(RecorderOptions);
+            _rec = ScreenRecorderLib.Recorder.CreateRecorder(RecorderOptions);
             _rec.OnRecordingFailed += Rec_OnRecordingFailed;
             _rec.Record(Path.Combine(RecordingConfig.CurrentSavePath, RecordingConfig.CurrentFileName + "." + RecordingConfig.CurrentExtension));
         }
