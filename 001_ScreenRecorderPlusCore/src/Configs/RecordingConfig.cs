@@ -53,6 +53,8 @@ namespace ScreenRecorderPlus.Core.Configs
         /// <summary>Wall time the video writer started and the paused time since then.</summary>
         public static DateTime BeginTime { get; set; }
         public static TimeSpan ParseSpan { get; set; }
+        /// <summary>The one-second timer of the main window's time display, when it keeps one.</summary>
+        public static System.Windows.Threading.DispatcherTimer RecordTimer { get; set; }
         /// <summary>Length of the recording being finished (the progress window's 100 %).</summary>
         public static TimeSpan RecordTime { get; set; }
         /// <summary>Format of the speaker capture, which the microphone capture follows.</summary>

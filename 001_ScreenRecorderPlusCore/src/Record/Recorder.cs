@@ -60,7 +60,12 @@ namespace ScreenRecorderPlus.Core.Record
             if (audioProvider != null)
             {
                 notificationClient = new NotificationClientImplementation();
-                notificationClient.DevicesChanged += (flow, deviceId) => Task.Run(ChangeSegment);
+                // A new default speaker or microphone that is being captured starts a new segment.
+                notificationClient.DevicesChanged += (flow, deviceId) =>
+                {
+                    if ((flow == DataFlow.Render && RecordingConfig.AudioModel != 2) || (flow == DataFlow.Capture && RecordingConfig.AudioModel >= 2))
+                        Task.Run(ChangeSegment);
+                };
                 deviceEnumerator = new MMDeviceEnumerator();
                 deviceEnumerator.RegisterEndpointNotificationCallback(notificationClient);
             }

@@ -16,8 +16,6 @@ namespace ScreenRecorderPlus.Tests.Core
 
     internal static class Media
     {
-        static Media() => FFmpegUtil.FFmpegPath = "ffmpeg";
-
         public static string TempDir()
         {
             FFmpegUtil.FFmpegPath = "ffmpeg";
