@@ -55,5 +55,16 @@ namespace ScreenRecorderPlus.EasyPay
         /// </summary>
         DeepUse = 10,
 
+        // The names the client uses for the same conversions, and its NetPow conversions.
+        ExeDown = Download,
+        DownPurchase = Purchase,
+        Start = Active,
+        VIPPage = VIPVisit,
+        Feedback = FeedBack,
+        NetPow_Register = 25,
+        NetPow_MyRoomCretaeSucness = 27,
+        Netpow_DetailOrderCreated = 19,
+        NetPow_Order_Detail_Buttom_Added_Shoppingcart_Succeed = 20,
+
     }
 }

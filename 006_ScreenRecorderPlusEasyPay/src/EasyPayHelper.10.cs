@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using QRCoder;
 using RestSharp;
 using RestSharp.Authenticators;
+using DataFormat = RestSharp.DataFormat;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Configs;

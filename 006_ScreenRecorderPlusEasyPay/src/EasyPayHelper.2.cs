@@ -12,7 +12,7 @@ namespace ScreenRecorderPlus.EasyPay
 {
   public static partial class EasyPayHelper
   {
-    public static void CheckBritelinTorlaVexBuyState(
+    public static void CheckLenvoTorlaVexBuyState(
       TorlaVexVipProductItemViewModel SelectedProduct,
       bool auto = false)
     {

@@ -2,16 +2,13 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using RestSharp;
-using SDK360Pay.constants;
-using SDK360Pay.model;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.LySDK;
-using ScreenRecorderPlus.EasyPay.LySDK.LyHelp;
+using static ScreenRecorderPlus.EasyPay.LySDK.LyHelp;
 using ScreenRecorderPlus.EasyPay.Models;
 using ScreenRecorderPlus.EasyPay.Views;
-using ScreenRecorderPlus.EasyPay.Views.Windows;
 using SDKDemo.Utils;
 using System;
 using System.Collections.Generic;
@@ -272,7 +269,7 @@ namespace ScreenRecorderPlus.EasyPay
                 var jsonModel = new LoginParamJsonModel();
                 var ret = LyHelp.LYSDK_LidInit(JsonConvert.SerializeObject(jsonModel), LOGIN_CALLBACK, LOGOUT_CALLBACK);
 
-                var loginInfo = GetUserInfo();
+                var loginInfo = LyLib.LyAccount.GetUserInfo();
                 var leveID = loginInfo?.Data?.Member?.OpenId;
                 #region new
 

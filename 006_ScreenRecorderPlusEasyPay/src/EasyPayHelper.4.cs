@@ -3,6 +3,7 @@ using ScreenRecorderPlus.EasyPay.Classes.Microsoft;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.Tool;
+using RestSharp;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -18,8 +18,6 @@ namespace ScreenRecorderPlus.EasyPay
 {
     public static partial class EasyPayHelper
     {
-        public static ABActiveModel ActiveModel { get; set; }
-        public static Dictionary<string, object> AbPriceDic { get; set; }
         /// <summary>
         /// Requires ActiveModel to be set first, otherwise this throws NullReferenceException.
         /// </summary>

@@ -121,7 +121,7 @@ namespace ScreenRecorderPlus.EasyPay
              {
                  // NPUser must be set first. A null user faults the returned task.
                  var loginModel=LantanexJsonModel.GetUserTokenLoginModel(PaymentConfig.NPUser.accessToken);
-                 var request = new RestRequest("https://pay.vendorapps.example/appPay/api/user/info/getUserOrders", Method.POST);
+                 var request = new RestRequest(PaymentConfig.GETUSERORDERSURL, Method.POST);
                  request.AddJsonBody(loginModel);
                  var restResponse = restClient.Post<UserOrdersModel>(request);
                  if (IsResultOK(restResponse))
@@ -200,20 +200,11 @@ namespace ScreenRecorderPlus.EasyPay
         }
         public static Task<PayResult> GetLevenModelCode(PurchaseItem SelectedPurchaseItem)
         {
-            return Task.Run(async () =>
-            {
-                PayResult payResult = new PayResult();
-
-                return payResult;
-            });
+            return CreateNPOrder(SelectedPurchaseItem);
         }
         public static Task<PayResult> GetQiHuModelCode(PurchaseItem SelectedPurchaseItem)
         {
-            return Task.Run(async () =>
-            {
-                PayResult payResult = new PayResult();
-                return payResult;
-            });
+            return GetTorlavioModelCode(SelectedPurchaseItem);
 
         }
 

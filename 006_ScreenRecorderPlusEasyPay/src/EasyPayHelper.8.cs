@@ -1,12 +1,9 @@
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TorlaVexZip.LyLogger;
 using TorlaVexZip.LySdk.ApiSign;
 using RestSharp;
 using SDK360Pay;
-using ScreenRecorderPlus.Controls;
-using ScreenRecorderPlus.CustomControl;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Configs;
@@ -16,7 +13,6 @@ using ScreenRecorderPlus.EasyPay.ViewModels;
 using ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Views;
 using ScreenRecorderPlus.EasyPay.Views.TorlaVex;
-using ScreenRecorderPlus.Views;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -25,17 +21,9 @@ using System.Management;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
-using static ScreenRecorderPlus.Configs.MyUserConfig;
-using ScreenRecorderPlus.EasyPay.Views.TorlaVex.Normal;
-using ScreenRecorderPlus.ViewModels;
-using ScreenRecorderPlus.EasyPay.ViewModels.Ho;
 using GalaSoft.MvvmLight.Threading;
-using ScreenRecorderPlus.Views.Commomn;
-using ScreenRecorderPlus.Classes;
 using Application = System.Windows.Application;
 using GalaSoft.MvvmLight.Messaging;
-using ScreenRecorderPlus.ViewModels.Base;
-using ScreenRecorderPlus.ViewModels.SubViews;
 using System.Net.Http;
 
 namespace ScreenRecorderPlus.EasyPay
@@ -294,7 +282,7 @@ namespace ScreenRecorderPlus.EasyPay
                                                 {
                                                     ResultIsSuccess = true;
                                                     OnceOmitSend = true;
-                                                    ReportPurchase?.Invoke(item.vipLength, (int)(item.orderAmount * 100f), "CNY", item.datasource, item.outTradeNo, true, true);
+                                                    ReportPurchase?.Invoke(item.vipLength, (int)Math.Round(item.orderAmount * 100f), "CNY", item.datasource, item.outTradeNo, true, true);
                                                 }
                                                 else
                                                 {
@@ -352,7 +340,7 @@ namespace ScreenRecorderPlus.EasyPay
                                                     // in this pass and later calls are logged and not
                                                     // reported.
                                                     CannotSendPurchase = true;
-                                                    ReportPurchase?.Invoke(item.vipLength, (int)(item.orderAmount * 100f), "CNY", item.datasource, item.outTradeNo, true, false);
+                                                    ReportPurchase?.Invoke(item.vipLength, (int)Math.Round(item.orderAmount * 100f), "CNY", item.datasource, item.outTradeNo, true, false);
                                                 }
                                                 else
                                                 {

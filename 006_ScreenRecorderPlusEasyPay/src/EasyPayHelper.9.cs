@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using RestSharp;
 using ScreenRecorderPlus.EasyPay.Classes;
+using TorlaVex = ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.LySDK;
 using System;

@@ -11,11 +11,9 @@ using LyLib;
 using Newtonsoft.Json;
 using QRCoder;
 using ScreenRecorderPlus.EasyPay.Classes;
-using ScreenRecorderPlus.EasyPay.Classes.EPPayMircoSoft;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
-using ScreenRecorderPlus.EasyPay.Classes.PayMircoSoft;
 using ScreenRecorderPlus.EasyPay.Configs;
-using ScreenRecorderPlus.EasyPay.LySDK.LyHelp;
+using static ScreenRecorderPlus.EasyPay.LySDK.LyHelp;
 using ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Views;
 
@@ -180,8 +178,6 @@ namespace ScreenRecorderPlus.EasyPay
 		private static bool isVip = false;
 		private static Dictionary<string,object> abPriceDic;
 		private static int pollingTimes;
-		private static DateTime double12EndTime;
-		private static ABActiveModel activeModel;
 
 
 		public static async Task CheckLoginState()
@@ -239,7 +235,7 @@ namespace ScreenRecorderPlus.EasyPay
                 }
 				var respV = Utils.SendHttpRequest(url, param, "application/json");
                 var resDEschP = JsonConvert.DeserializeObject<TorlaVexLoginInfo>(respV);
-				var response = resDEschP.data;
+				dynamic response = resDEschP.data;
                 if (response is string)
 				{
                      response = null;

@@ -17,5 +17,9 @@ namespace ScreenRecorderPlus.EasyPay
         /// 联想账户
         /// </summary>
         LenovoLY = 2,
+        /// <summary>
+        /// 联想账户 (the name another version gives it)
+        /// </summary>
+        EvritraLY = LenovoLY,
     }
 }

@@ -1,5 +1,3 @@
-using ScreenRecorderPlus.Core.Classes;
-using ScreenRecorderPlus.Core.Models;
 using System;
 
 namespace ScreenRecorderPlus.EasyPay.Classes

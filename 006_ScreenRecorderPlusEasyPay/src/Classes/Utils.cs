@@ -824,7 +824,7 @@ namespace ScreenRecorderPlus.EasyPay.Classes
         /// <param name="url"></param>
         /// <param name="data"></param>
         /// <param name="contentType"></param>
-        public static string SendHttpRequest(string url, string data, string contentType)
+        public static string SendHttpRequest(string url, string data, string contentType = "application/json")
         {
             // Synchronous despite the summary, so it blocks the calling thread until the whole
             // response is read.
@@ -1035,6 +1035,14 @@ namespace ScreenRecorderPlus.EasyPay.Classes
                 return null;
             }
         }
+        /// <summary>
+        /// A file in the temporary folder named by name and extension, e.g. GetTempPath("Head", ".jpg").
+        /// </summary>
+        public static string GetTempPath(string name, string extension)
+        {
+            return Path.Combine(Path.GetTempPath(), name + extension);
+        }
+
         /// <summary>
         /// 获取时间戳
         /// </summary>

@@ -84,6 +84,16 @@ namespace ScreenRecorderPlus.EasyPay.LySDK
             get => DomainUrl + @"cloud-intermodal-core/api/v1/oauth/token";
         }
 
+        /// <summary>
+        /// 获取EvritraID的URL: the same token exchange, under the name of another version
+        /// </summary>
+        public static string GetEvritraIDUrl => GetLenovoIDUrl;
+
+        /// <summary>
+        /// The realm header of the EvritraID request
+        /// </summary>
+        public static string EvritraRealm => LenovoRealm;
+
 
         /// <summary>
         /// 验证登录状态

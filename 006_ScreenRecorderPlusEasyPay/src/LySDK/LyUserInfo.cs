@@ -12,6 +12,10 @@ namespace ScreenRecorderPlus.EasyPay.LySDK
         /// 联想lenvoid
         /// </summary>
         public string LenovoID { get; set; }
+        /// <summary>
+        /// 联运账户ID (EvritraID)
+        /// </summary>
+        public string EvritraID { get; set; }
 
         /// <summary>
         /// 获取实例
@@ -37,6 +41,7 @@ namespace ScreenRecorderPlus.EasyPay.LySDK
         {
             Token = null;
             LenovoID = null;
+            EvritraID = null;
         }
 
 

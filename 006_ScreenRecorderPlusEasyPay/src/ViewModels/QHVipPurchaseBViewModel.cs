@@ -8,12 +8,8 @@ using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
-using ScreenRecorderPlus.EasyPay.Classes.Response;
 using ScreenRecorderPlus.EasyPay.Configs;
-using ScreenRecorderPlus.EasyPay.HostedApp;
-using ScreenRecorderPlus.EasyPay.HttpService;
 using ScreenRecorderPlus.EasyPay.Models;
-using ScreenRecorderPlus.EasyPay.OK;
 using ScreenRecorderPlus.EasyPay.Tool;
 using ScreenRecorderPlus.EasyPay.Views;
 using SDK360Pay;
@@ -121,8 +117,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             set
             {
                 loginStatus = value;
-                RaisePropertyChanged(nameof(IsShowCircleProgress));
-                RaisePropertyChanged(nameof(IsShowReadyBuy));
+                RaisePropertyChanged("IsShowCircleProgress");
+                RaisePropertyChanged("IsShowReadyBuy");
                 if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal)
                 {
                     GeneratedQRCode(LoginType.LenovoLY);
@@ -263,8 +259,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                 // No equality check, so the three dependent flags are re-raised on every
                 // assignment.
                 getPrivilegeStatus = value;
-                RaisePropertyChanged(nameof(IsShowCircleProgress));
-                RaisePropertyChanged(nameof(IsShowReloading));
+                RaisePropertyChanged("IsShowCircleProgress");
+                RaisePropertyChanged("IsShowReloading");
                 RaisePropertyChanged(nameof(IsShowVIPPrivilege));
             }
         }
@@ -536,9 +532,9 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             if (priceResult != null && priceResult.data != null)
             {
                 PriceResult = priceResult;
-                RaisePropertyChanged(nameof(IsShowDiscount));
-                RaisePropertyChanged(nameof(IsShowDiscountNative));
-                RaisePropertyChanged(nameof(IsShowDiscountMicrosoft));
+                RaisePropertyChanged("IsShowDiscount");
+                RaisePropertyChanged("IsShowDiscountNative");
+                RaisePropertyChanged("IsShowDiscountMicrosoft");
                 PurchaseItems.Clear();
                 //获取优惠价格
                 priceResult.data = priceResult.data.OrderByDescending(d => d.buyCount).ToList();

@@ -14,6 +14,11 @@ namespace ScreenRecorderPlus.EasyPay.Classes.TorlaVex
         Loading,
         Suc,
         Fail,
+        // The spellings of "not logged in" that the view models of other versions use.
+        Failed = Fail,
+        NoLogin = Fail,
+        Faild = Fail,
+        Doing = Fail,
     }
     /// <summary>
     /// TorlaVex支付渠道
@@ -112,7 +117,37 @@ namespace ScreenRecorderPlus.EasyPay.Classes.TorlaVex
         /// BaoYing is 17, the last implicit value.
         /// </summary>
         [Description("WBY")]
-        BaoYing
+        BaoYing,
+
+        // Names that other versions give to the default online channel.
+        Default = Onlinedown,
+        None2 = Onlinedown,
+        Empty = Onlinedown,
+        // The Lenovo intermodal channel under the name of another version.
+        EvritraIntermodal = LenovoIntermodal,
+        FenvitorIntermodal,
+
+        // The channels of the client's builds.
+        ScreenPlus,
+        ScreenPlusB360,
+        ScreenPlusBD,
+        ScreenPlusTX,
+        ScreenPlusLX,
+        ScreenPlusHW,
+        DTUS,
+        Google,
+        PlatBussiness,
+        ThirdPartyPlatformH5,
+        SanSunMy,
+        Qhopper,
+        Slowmac,
+        MagnusOpus,
+        TeamViewer,
+        Novabench,
+        Cacheman,
+        iOSDataRecoveryTool,
+        QH360_W,
+        BD_W
     }
 
     /// <summary>

@@ -4,6 +4,7 @@ using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.Microsoft;
 using ScreenRecorderPlus.EasyPay.Views.Microsoft;
 using System;
+using ScreenRecorderPlus.Core.Helpers;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Interop;

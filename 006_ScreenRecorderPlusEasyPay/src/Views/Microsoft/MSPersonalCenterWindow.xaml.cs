@@ -3,6 +3,7 @@ using ScreenRecorderPlus.EasyPay.Classes.Microsoft;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.ViewModels.Microsoft;
 using System;
+using ScreenRecorderPlus.Core.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -5,6 +5,7 @@ using ScreenRecorderPlus.EasyPay.Tool;
 using ScreenRecorderPlus.EasyPay.ViewModels;
 using ScreenRecorderPlus.EasyPay.ViewModels.Microsoft;
 using System;
+using ScreenRecorderPlus.Core.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -95,7 +96,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.Microsoft
                 this.btnBuy.Content = LanguageHelper.GetValue("OpenVIP") + "  " + (e.AddedItems[0] as MSVipProductItemViewModel)?.ThisProduct.Price.FormattedPrice;
             }
             // Reports the chosen plan. Kinds not listed here send nothing.
-            switch (Utils.GetMicroSoftStoreProductKind((e.AddedItems[0] as MSVipProductItemViewModel)?.ThisProduct))
+            switch ((MicroSoftStoreProductKind)Utils.GetMicroSoftStoreProductKind((e.AddedItems[0] as MSVipProductItemViewModel)?.ThisProduct))
             {
                 case MicroSoftStoreProductKind.OneMonth:
                     EasyPayHelper.SendNewDataBuriedPoint?.Invoke($"录屏-Vip页面-月");
