@@ -33,7 +33,9 @@ namespace EasyPipes
         public void Start()
         {
             stop = new CancellationTokenSource();
-            listening = Task.Run(() => Listen(stop.Token));
+            // The first pipe is open when Start returns, so a client may connect at once.
+            var first = NewPipe();
+            listening = Task.Run(() => Listen(first, stop.Token));
         }
 
         public void Stop()
@@ -42,12 +44,16 @@ namespace EasyPipes
             listening.Wait();
         }
 
-        private async Task Listen(CancellationToken token)
+        private NamedPipeServerStream NewPipe()
         {
-            while (true)
+            return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
+                PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        }
+
+        private async Task Listen(NamedPipeServerStream pipe, CancellationToken token)
+        {
+            for (; ; pipe = NewPipe())
             {
-                var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
-                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                 try
                 {
                     await pipe.WaitForConnectionAsync(token);
@@ -57,7 +63,8 @@ namespace EasyPipes
                     pipe.Dispose();
                     return;
                 }
-                _ = Task.Run(() => Answer(pipe));
+                var connected = pipe;
+                _ = Task.Run(() => Answer(connected));
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Net;
 using BradaRio;
 using Xunit;
 
@@ -6,10 +7,6 @@ namespace ScreenRecorderPlus.Tests
     [Collection("VendorServer")]
     public class BradaRioTests
     {
-        private readonly VendorServerFixture server;
-
-        public BradaRioTests(VendorServerFixture server) => this.server = server;
-
         [Fact]
         public void TimeLimitedGroupIsTheRangeHoldingTheNumber()
         {
@@ -23,14 +20,17 @@ namespace ScreenRecorderPlus.Tests
         [Fact]
         public void TimeLimitedGroupIsEmptyWhenTheServerIsDown()
         {
+            // Only WebClient's proxy (the one BradaRio uses) points at a closed port, so the other parts'
+            // background requests keep reaching the stand-in.
+            var proxy = WebRequest.DefaultWebProxy;
             try
             {
-                VendorServerFixture.UseProxy(VendorServerFixture.FreePort());
+                WebRequest.DefaultWebProxy = new WebProxy($"http://127.0.0.1:{VendorServerFixture.FreePort()}");
                 Assert.Equal("", ABTestHelper.GetTimeLimitedGroup(10));
             }
             finally
             {
-                VendorServerFixture.UseProxy(server.Port);
+                WebRequest.DefaultWebProxy = proxy;
             }
         }
     }
