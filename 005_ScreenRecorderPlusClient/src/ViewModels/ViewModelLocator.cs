@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Ioc;
 using ScreenRecorderPlus.Client.ViewModels.MediaLibrary;
 using ScreenRecorderPlus.Client.ViewModels.Toast;
 using ScreenRecorderPlus.Client.ViewModels.VideoEditing;
-using ScreenRecorderPlus.Client.Views.Tools.DoubleEleven;
+using ScreenRecorderPlus.Client.ViewModels.Tools.DoubleEleven;
 using System;
 
 namespace ScreenRecorderPlus.Client.ViewModels
