@@ -741,6 +741,7 @@ namespace ScreenRecorderPlus.Client
 
         public void ActiveShowAction(ABActiveModel activeModel)
         {
+            App.Locator.MainWindowViewModel.ShowActiveUI(activeModel);
         }
 
         public void SemDataGet()
