@@ -170,13 +170,15 @@ namespace ScreenRecorderPlus.EasyPay
             {
                 //MS会员用户信息
                 PaymentConfig.msUserInfo = await Classes.Microsoft.StoreHelper.InitializeUserInfoAsync();
+                Classes.Microsoft.StoreHelper.InitStoreServices(PaymentConfig.msUserInfo);
             }
             catch (Exception)
             {
             }
             finally
             {
-                IsVip = false;
+                // VIP only while the newest add-on licence of the Store is active.
+                IsVip = await Classes.Microsoft.StoreHelper.CheckUserSubscribesStatus() != null;
             }
         }
 

@@ -49,6 +49,9 @@ namespace VendorServer
         private static readonly List<User> users = new List<User>();
         private static readonly List<Order> orders = new List<Order>();
         private static int serial;
+        /// <summary>Sign-in QR codes (official-account scenes, qrconnect uuids) and the WeChat user a test scanned them with.</summary>
+        private static readonly Dictionary<string, string> scans = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> wxCodes = new Dictionary<string, string>();
 
         static partial void MapPay(WebApplication app)
         {
@@ -118,6 +121,63 @@ namespace VendorServer
                 ["qr_code"] = "https://qr.alipay.com/" + order.OrderNo
             }));
 
+            Post(app, api + "joint360/order/uploadOrder", body =>
+            {
+                string account = (string)body["accountId"];
+                var user = users.FirstOrDefault(u => u.UserId == account || u.OpenIds.Any(o => o.EndsWith(":" + account)));
+                if (user == null || !double.TryParse(body["price"]?.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double price))
+                {
+                    return Fail("order refused");
+                }
+                orders.Add(new Order
+                {
+                    OrderNo = "P" + (++serial).ToString("D8"),
+                    OutTradeNo = (string)body["orderId"],
+                    User = user,
+                    Amount = price,
+                    VipLength = int.Parse((string)body["vipLength"] ?? "0"),
+                    Channel = "QH360LY"
+                });
+                return Ok(null);
+            });
+
+            // The WeChat official-account sign-in of the 360 build: a ticket per scene; the scene
+            // stays unscanned ("not logged in") until a test scans it.
+            Post(app, "/account/api/wx/officialAccount/ticket", body => Ok("ticket-" + (string)body["sceneStr"]));
+            Post(app, "/account/api/wx/officialAccount/scanStatus", body =>
+                scans.TryGetValue((string)body["sceneStr"] ?? "", out string openId) ? Ok(new JsonObject { ["openId"] = openId }) : Ok(new JsonObject()));
+
+            // WeChat website sign-in (qrconnect): a code per page, unscanned until a test scans it.
+            app.MapGet("/connect/qrconnect", () =>
+            {
+                string uuid = Guid.NewGuid().ToString("N").Substring(0, 16);
+                return Results.Content($"<img class=\"qrcode\" src=\"/connect/qrcode/{uuid}\" />", "text/html");
+            });
+            app.MapGet("/connect/l/qrconnect", (string uuid) =>
+            {
+                lock (payLock)
+                {
+                    if (scans.TryGetValue(uuid ?? "", out string openId))
+                    {
+                        string code = Guid.NewGuid().ToString("N");
+                        wxCodes[code] = openId;
+                        scans.Remove(uuid);
+                        return Results.Text($"window.wx_errcode=405;window.wx_code='{code}';");
+                    }
+                    return Results.Text("window.wx_errcode=408;window.wx_code='';");
+                }
+            });
+
+            // Only a test calls this: the WeChat user openId scans the sign-in code of the scene / uuid.
+            app.MapPost("/stand-in/wx-scan", (string scene, string openId) =>
+            {
+                lock (payLock)
+                {
+                    scans[scene] = openId;
+                    return Results.Ok();
+                }
+            });
+
             // Only a test calls this: it marks the order paid, and the user gets what the order bought.
             app.MapPost("/stand-in/pay", (string outTradeNo) =>
             {
@@ -145,14 +205,24 @@ namespace VendorServer
                 }
             });
 
-            // WeChat: the code for the authorization code (sns/oauth2/access_token).
-            app.MapGet("/sns/oauth2/access_token", (string code) => Results.Json(new JsonObject
+            // WeChat: the user of an authorization code that a scan issued (sns/oauth2/access_token).
+            app.MapGet("/sns/oauth2/access_token", (string code) =>
             {
-                ["access_token"] = "at-" + code,
-                ["expires_in"] = 7200,
-                ["openid"] = "wx-" + code,
-                ["scope"] = "snsapi_login"
-            }));
+                lock (payLock)
+                {
+                    if (code == null || !wxCodes.Remove(code, out string openId))
+                    {
+                        return Results.Json(new JsonObject { ["errcode"] = 40029, ["errmsg"] = "invalid code" });
+                    }
+                    return Results.Json(new JsonObject
+                    {
+                        ["access_token"] = Guid.NewGuid().ToString("N"),
+                        ["expires_in"] = 7200,
+                        ["openid"] = openId,
+                        ["scope"] = "snsapi_login"
+                    });
+                }
+            });
         }
 
         private static void Post(WebApplication app, string path, Func<JsonNode, JsonObject> handle)

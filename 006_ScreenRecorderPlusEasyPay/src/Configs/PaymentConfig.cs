@@ -48,6 +48,10 @@ namespace ScreenRecorderPlus.EasyPay.Configs
         public static string LenovoIntermodalToken_URL { get; set; } = PayServer + "lenovo/token";
         public static string WECHATLOGINURL { get; set; } = "http://open.weixin.qq.com/sns/oauth2/access_token";
         public static string CreatePaymentUrl => LyHelp.CreatePaymentUrl;
+        /// <summary>The WeChat official-account ticket server (360 build sign-in).</summary>
+        public static string PUBLICACCOUNTURL { get; set; } = "http://publicaccount.example";
+        /// <summary>The server the 360 build reports its orders to.</summary>
+        public static string QH360ORDERURL { get; set; } = "http://pay.example";
 
         /// <summary>The signed-in TorlaVex user, or null.</summary>
         public static TorlaVexUser NPUser { get; set; }

@@ -14,7 +14,7 @@ namespace ScreenRecorderPlus.EasyPay.Tool
         /// <summary>
         /// Rested客户端
         /// </summary>
-        protected static RestClient restClient = new RestClient("https://pay.example") { Timeout = 5000 };
+        protected static RestClient restClient = new RestClient(PaymentConfig.QH360ORDERURL) { Timeout = 5000 };
 
         /// <summary>
         /// 上报订单

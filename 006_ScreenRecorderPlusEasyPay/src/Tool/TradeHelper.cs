@@ -15,7 +15,7 @@ namespace ScreenRecorderPlus.EasyPay.Tool
     {
         private static readonly HttpClient PublishAccountDomainClient = new HttpClient
         {
-            BaseAddress = new Uri("https://publicaccount.example")
+            BaseAddress = new Uri(PaymentConfig.PUBLICACCOUNTURL)
         };
 
         /// <summary>

@@ -173,6 +173,19 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.Microsoft
         {
             EasyPayHelper.SendNewDataBuriedPoint?.Invoke("录屏-VIP页面");
             ThisWindow.loadingGd.Visibility = Visibility.Visible;
+            try
+            {
+                if (VipProducts.Count == 0 && StoreHelper.storeContext != null)
+                {
+                    foreach (var product in (await StoreHelper.GetAppSubscribes()).Values)
+                    {
+                        VipProducts.Add(new MSVipProductItemViewModel { ThisProduct = product });
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
             // Preselects and marks the first product only if the list is already filled when the
             // window loads.
             if (VipProducts.Count > 0)
