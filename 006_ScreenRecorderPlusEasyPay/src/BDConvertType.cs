@@ -62,7 +62,7 @@ namespace ScreenRecorderPlus.EasyPay
         VIPPage = VIPVisit,
         Feedback = FeedBack,
         NetPow_Register = 25,
-        NetPow_MyRoomCretaeSucness = 27,
+        NetPow_MyRoomCretaeSucness = 100,
         Netpow_DetailOrderCreated = 19,
         NetPow_Order_Detail_Buttom_Added_Shoppingcart_Succeed = 20,
 

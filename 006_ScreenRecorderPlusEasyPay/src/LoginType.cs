@@ -18,8 +18,8 @@ namespace ScreenRecorderPlus.EasyPay
         /// </summary>
         LenovoLY = 2,
         /// <summary>
-        /// 联想账户 (the name another version gives it)
+        /// 联运账户 of another version
         /// </summary>
-        EvritraLY = LenovoLY,
+        EvritraLY = 3,
     }
 }

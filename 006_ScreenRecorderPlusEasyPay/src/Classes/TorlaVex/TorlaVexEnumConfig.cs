@@ -119,12 +119,8 @@ namespace ScreenRecorderPlus.EasyPay.Classes.TorlaVex
         [Description("WBY")]
         BaoYing,
 
-        // Names that other versions give to the default online channel.
-        Default = Onlinedown,
-        None2 = Onlinedown,
-        Empty = Onlinedown,
-        // The Lenovo intermodal channel under the name of another version.
-        EvritraIntermodal = LenovoIntermodal,
+        // The intermodal channels of another version.
+        EvritraIntermodal,
         FenvitorIntermodal,
 
         // The channels of the client's builds.

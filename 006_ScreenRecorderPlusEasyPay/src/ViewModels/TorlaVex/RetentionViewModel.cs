@@ -169,7 +169,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Lenovo
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.YS2345
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.BaoYing
-                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.None2
+                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.Onlinedown
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Qihu360)
                     {
                         UsedPromotionVisibility = Visibility.Visible;

@@ -194,7 +194,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                     || PayServicesPlatform.BaoYing == PaymentConfig.ServicesPlatform
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Tencent
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Huawei
-                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.Empty
+                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.Onlinedown
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Qihu360
                     )
                 {

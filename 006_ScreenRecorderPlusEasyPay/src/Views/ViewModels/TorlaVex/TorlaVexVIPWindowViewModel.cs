@@ -1320,7 +1320,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Tencent
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Lenovo
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Qihu360
-                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.Default)
+                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.Onlinedown)
                         {
                         UsedPromotionVisibility = Visibility.Visible;
                         }
