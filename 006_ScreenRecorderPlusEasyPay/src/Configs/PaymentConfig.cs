@@ -68,8 +68,8 @@ namespace ScreenRecorderPlus.EasyPay.Configs
         /// <summary>The session file in %TEMP% that the logins write and the start-up restore reads.</summary>
         public static string QHLy_CacheFileName { get; set; } = "recorderLoginInfo.xml";
 
-        /// <summary>The program's settings file; its creation time starts the one-day offer.</summary>
-        public static string newConfigPath => Path.Combine(EasyPayHelper.CreateFileDirectoryIfNeed("Config"), "config.json");
+        /// <summary>The program's settings file (SettingConfig.json, written by Core); its creation time starts the one-day offer.</summary>
+        public static string newConfigPath => Path.Combine(EasyPayHelper.GetRootFolder(), "SettingConfig.json");
 
         /// <summary>Where older versions kept the settings file.</summary>
         public static string oldConfigPath => Path.Combine(EasyPayHelper.GetRootFolder(), "config.json");
