@@ -60,6 +60,20 @@ namespace ScreenRecorderPlus.Tests.EasyPay
         }
 
         [Fact]
+        public void PromotionCountsDownToTheEndOfTheConfiguredActivity()
+        {
+            DateTime end = DateTime.Now.AddHours(2);
+            string config = JsonConvert.SerializeObject(new { abActive = new { a = new { activeOpen = "1", isAgain = "0", disCount = 0.8, startTime = "2020-1-1-0-0-0", endTime = end.ToString("yyyy-M-d-H-m-s") } } });
+            EasyPayHelper.ActiveModel = ABActiveModel.InitWithData(config, "a");
+            Assert.True(EasyPayHelper.ActiveModel.ActiveOpen);
+            TimeSpan left = EasyPayHelper.SetConfigTimeSpan();
+            Assert.InRange(left, TimeSpan.FromHours(2) - TimeSpan.FromMinutes(1), TimeSpan.FromHours(2));
+
+            EasyPayHelper.ActiveModel.Endtime = "soon";
+            Assert.Equal(TimeSpan.Zero, EasyPayHelper.SetConfigTimeSpan());
+        }
+
+        [Fact]
         public async Task OfficialAccountQrLoginWaitsForTheScan()
         {
             TradeHelper.ChangeTicketSceneStr();
