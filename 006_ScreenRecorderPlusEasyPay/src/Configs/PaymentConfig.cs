@@ -53,8 +53,22 @@ namespace ScreenRecorderPlus.EasyPay.Configs
         /// <summary>The server the 360 build reports its orders to.</summary>
         public static string QH360ORDERURL { get; set; } = "http://pay.example";
 
-        /// <summary>The signed-in TorlaVex user, or null.</summary>
-        public static TorlaVexUser NPUser { get; set; }
+        private static TorlaVexUser npUser;
+
+        /// <summary>The signed-in TorlaVex user, or null. Signing in or out raises EasyPayHelper.LoginStatusChanged.</summary>
+        public static TorlaVexUser NPUser
+        {
+            get { return npUser; }
+            set
+            {
+                bool changed = (npUser == null) != (value == null);
+                npUser = value;
+                if (changed)
+                {
+                    EasyPayHelper.LoginStatusChanged?.Invoke();
+                }
+            }
+        }
 
         /// <summary>The Windows user of the Microsoft Store build.</summary>
         public static Windows.System.User msUserInfo { get; set; }

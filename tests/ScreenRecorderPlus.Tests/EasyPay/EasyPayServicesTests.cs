@@ -32,6 +32,7 @@ namespace ScreenRecorderPlus.Tests.EasyPay
             EasyPayHelper.CannotSendPurchase = false;
             EasyPayHelper.ReportPurchase = null;
             EasyPayHelper.VipStatusChanged = null;
+            EasyPayHelper.LoginStatusChanged = null;
             File.Delete(SessionFile);
             var book = new LocalStorageOrderModel();
             JsonConfig.SaveConfig(book);
@@ -87,10 +88,13 @@ namespace ScreenRecorderPlus.Tests.EasyPay
             SignIn();
             string userId = PaymentConfig.NPUser.fakeUserId;
             PaymentConfig.NPUser = null;
+            int signIns = 0;
+            EasyPayHelper.LoginStatusChanged = () => signIns++;
 
             await EasyPayHelper.CheckLoginState();
             Assert.Equal(userId, PaymentConfig.NPUser?.fakeUserId);
             Assert.False(EasyPayHelper.IsVip);
+            Assert.Equal(1, signIns);
 
             Pay(CreateOrder(false, Product("0088")));
             int raised = 0;
