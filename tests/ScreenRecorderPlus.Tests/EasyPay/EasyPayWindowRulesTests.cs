@@ -60,6 +60,28 @@ namespace ScreenRecorderPlus.Tests.EasyPay
         }
 
         [Fact]
+        public void PayPerUsePlansLeadWithTheWeeklyRenewalOnlyForTheTestGroup()
+        {
+            EasyPayHelper.OnceRenow = null;
+            try
+            {
+                EasyPayHelper.AbOnceTest = "b";
+                var plans = EasyPayHelper.AddRenewWeek(EasyPayHelper.SortOnceMonthOnlineOrOutLinePrice(EasyPayHelper.GetbuyOncPrice()));
+                Assert.True(plans.data[0].isRenew);
+                Assert.Equal(("DAY", "7", "9.9"), (plans.data[0].productInfoRenew.periodType, plans.data[0].productInfoRenew.period, plans.data[0].productInfoRenew.singleAmount));
+                Assert.Contains(plans.data, p => !p.isRenew && p.subject.Contains("单次"));
+
+                EasyPayHelper.AbOnceTest = "a";
+                plans = EasyPayHelper.AddRenewWeek(EasyPayHelper.SortOnceMonthOnlineOrOutLinePrice(EasyPayHelper.GetbuyOncPrice()));
+                Assert.DoesNotContain(plans.data, p => p.isRenew);
+            }
+            finally
+            {
+                EasyPayHelper.AbOnceTest = null;
+            }
+        }
+
+        [Fact]
         public void PromotionCountsDownToTheEndOfTheConfiguredActivity()
         {
             DateTime end = DateTime.Now.AddHours(2);
