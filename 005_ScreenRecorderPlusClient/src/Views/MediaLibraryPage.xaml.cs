@@ -1,13 +1,12 @@
 using ScreenRecorderPlus.Client.ViewModels.MediaLibrary;
-using ScreenRecorderPlus.Core.Dtos;
-using ScreenRecorderPlus.Core.Services;
-using ScreenRecorderPlus.EasyPay;
-using ScreenRecorderPlus.EasyPay.Configs;
+using System.Diagnostics;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using ScreenRecorderPlus.Client.Views.Tools;
 using ScreenRecorderPlus.Core.Configs;
 using GoogleAnalysis.Shared;
-using NetPowAnalysis;
+using NetPowAnalysisUnite;
 
 namespace ScreenRecorderPlus.Client.Views
 {
@@ -20,7 +19,7 @@ namespace ScreenRecorderPlus.Client.Views
         {
             InitializeComponent();
 
-            this.DataContext = new MediaLibraryPageViewModel();
+            this.DataContext = App.Locator.MediaLibraryPageViewModel;
 
             // The survey bar starts collapsed in XAML and is shown only while the saved flag is
             // still set.
@@ -60,5 +59,39 @@ namespace ScreenRecorderPlus.Client.Views
             gdSatisfactionSurvey.Visibility = System.Windows.Visibility.Collapsed;
         }
 
+        private static FileItemViewModel ItemOf(object sender)
+        {
+            return (sender as FrameworkElement).DataContext as FileItemViewModel;
+        }
+
+        private void Play_Click(object sender, RoutedEventArgs e)
+        {
+            Process.Start(new ProcessStartInfo(ItemOf(sender).ThisFile.FullName) { UseShellExecute = true });
+        }
+
+        private void OpenFolder_Click(object sender, RoutedEventArgs e)
+        {
+            Process.Start("Explorer.exe", $" /select, \"{ItemOf(sender).ThisFile.FullName}\"");
+        }
+
+        private void Delete_Click(object sender, RoutedEventArgs e)
+        {
+            var item = ItemOf(sender);
+            if (new AskDeleteWindow { Owner = Window.GetWindow(this) }.ShowDialog() == true)
+            {
+                if (File.Exists(item.ThisFile.FullName))
+                {
+                    File.Delete(item.ThisFile.FullName);
+                }
+                App.Locator.MediaLibraryPageViewModel.GetVideoFiles();
+            }
+        }
+
+        private void Repair_Click(object sender, RoutedEventArgs e)
+        {
+            FileItemViewModel.RepairVideoPath = ItemOf(sender).ThisFile.FullName;
+            new RepairWindow { Owner = Window.GetWindow(this) }.ShowDialog();
+            App.Locator.MediaLibraryPageViewModel.GetVideoFiles();
+        }
     }
 }

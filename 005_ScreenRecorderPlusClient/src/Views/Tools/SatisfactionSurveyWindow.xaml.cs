@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Ioc;
 using GoogleAnalysis.Shared;
-using NetPowAnalysis;
+using NetPowAnalysisUnite;
 using ScreenRecorderPlus.Core.Configs;
 using System;
 using System.Windows;

@@ -1,0 +1,35 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using ScreenRecorderPlus.Client.ViewModels.VideoEditing;
+
+namespace ScreenRecorderPlus.Client.Views
+{
+    /// <summary>
+    /// The video editor: plays the recording, and cuts, deletes and exports parts of it on the
+    /// timeline (SliderBar). bdMask darkens it while a dialog it opened is up.
+    /// </summary>
+    public partial class VideoEditingWindow : Window
+    {
+        public VideoEditingWindow(string videoPath)
+        {
+            InitializeComponent();
+            var viewModel = (VideoEditViewModel)DataContext;
+            viewModel.ViewEditWindow = this;
+            viewModel.InPutPath = videoPath;
+            viewModel.MySource = new Uri(videoPath);
+            viewModel.IsShowVideoEditView = true;
+            PreviewKeyDown += (s, e) => viewModel.PreviewKeyDownCommandToEditVideo.Execute(e);
+            // The timeline follows the playback, and a position picked on it seeks the player.
+            DependencyPropertyDescriptor.FromProperty(OverrideMediaElement.CurrentTimeProperty, typeof(OverrideMediaElement))
+                .AddValueChanged(mediaElement, (s, e) => SliderBar.Value = mediaElement.CurrentTime.TotalMilliseconds);
+            DependencyPropertyDescriptor.FromProperty(OverrideSlider.ValueSetterProperty, typeof(OverrideSlider))
+                .AddValueChanged(SliderBar, (s, e) => mediaElement.CurrentTimeSetter = TimeSpan.FromMilliseconds(SliderBar.ValueSetter));
+        }
+
+        private void SliderBar_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            (DataContext as VideoEditViewModel)?.ReCalculatePointXPositionCommand.Execute(null);
+        }
+    }
+}
