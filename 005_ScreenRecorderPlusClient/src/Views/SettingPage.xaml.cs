@@ -5,11 +5,12 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Interop;
 using GoogleAnalysis.Shared;
 using Newtonsoft.Json;
 using ScreenRecorderPlus.Client.Classes;
-using ScreenRecorderPlus.Client.Views.Camera;
 using ScreenRecorderPlus.Client.Views.Tools;
+using ScreenRecorderPlus.Core.Classes;
 using ScreenRecorderPlus.Core.Configs;
 using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.Core.Helpers.HotKeys;
@@ -19,13 +20,16 @@ namespace ScreenRecorderPlus.Client.Views
 {
     public partial class SettingPage : UserControl
     {
-        public CameraWindow cameraWindow;
+        public CameraShowWindow cameraWindow;
 
         private bool eventHandlersAttached;
 
         public SettingPage()
         {
             InitializeComponent();
+            // The camera window opens on the screen the main window is on.
+            CameraHelper.CreateCameraWindow = device => new CameraShowWindow(
+                System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(ViewSingletonProvider.GetInstance.Main).Handle), device);
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -50,7 +54,7 @@ namespace ScreenRecorderPlus.Client.Views
             // chosen index is then written back so the config always holds a number.
             comboBoxDefinition.SelectedIndex = string.IsNullOrEmpty(settings.DefinitionIndex) ? 2 : Convert.ToInt32(settings.DefinitionIndex);
             settings.DefinitionIndex = comboBoxDefinition.SelectedIndex.ToString();
-            // An empty stored index falls back to item 2, which is "20" frames per second in the
+            // An empty stored index falls back to item 2, which is 24 frames per second in the
             // XAML list.
             comboBoxFPS.SelectedIndex = string.IsNullOrWhiteSpace(settings.FPSIndex) ? 2 : Convert.ToInt32(settings.FPSIndex);
             settings.FPSIndex = comboBoxFPS.SelectedIndex.ToString();
@@ -194,7 +198,7 @@ namespace ScreenRecorderPlus.Client.Views
                 cbCamera.IsChecked = false;
                 return;
             }
-            CameraHelper.ShowCamera();
+            cameraWindow = CameraHelper.ShowCamera() as CameraShowWindow;
         }
 
         /// <summary>
