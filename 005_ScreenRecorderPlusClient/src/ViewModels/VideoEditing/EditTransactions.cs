@@ -34,8 +34,9 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
     }
 
     /// <summary>
-    /// Marks the part between the markers around the thumb as deleted; a part already deleted is
-    /// not added twice.
+    /// Marks the part between the markers around the thumb as deleted. A part that overlaps one
+    /// already deleted (the same part, or one cut out of it later) is not added, so the deleted
+    /// parts never overlap, which the export's kept-interval list needs.
     /// </summary>
     public class DeleteTransaction : ITransaction
     {
@@ -51,7 +52,8 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
 
         public void Execute()
         {
-            added = deleteAreas != null && area != null && !deleteAreas.Cast<VideoDeleteIntervalRecord>().Any(p => p == area);
+            added = deleteAreas != null && area != null && !deleteAreas.Cast<VideoDeleteIntervalRecord>().Any(p =>
+                p.StartCutPosition.CutValue < area.EndCutPosition.CutValue && area.StartCutPosition.CutValue < p.EndCutPosition.CutValue);
             if (added)
                 deleteAreas.Add(area);
         }
