@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using CommonServiceLocator;
+using ScreenRecorderPlus.Client.ViewModels;
 using ScreenRecorderPlus.Client.ViewModels.VideoEditing;
 
 namespace ScreenRecorderPlus.Client.Views
@@ -13,12 +15,14 @@ namespace ScreenRecorderPlus.Client.Views
     {
         public VideoEditingWindow(string videoPath)
         {
+            // Each editing starts with a new view model (and player), without the last video's edits.
+            ViewModelLocator.ReRegisterVideoEditViewModel();
+            var viewModel = ServiceLocator.Current.GetInstance<VideoEditViewModel>();
+            DataContext = viewModel;
             InitializeComponent();
-            var viewModel = (VideoEditViewModel)DataContext;
             viewModel.ViewEditWindow = this;
             viewModel.InPutPath = videoPath;
             viewModel.MySource = new Uri(videoPath);
-            viewModel.IsShowVideoEditView = true;
             PreviewKeyDown += (s, e) => viewModel.PreviewKeyDownCommandToEditVideo.Execute(e);
             // The timeline follows the playback, and a position picked on it seeks the player.
             DependencyPropertyDescriptor.FromProperty(OverrideMediaElement.CurrentTimeProperty, typeof(OverrideMediaElement))
