@@ -10,10 +10,10 @@ namespace ScreenRecorderPlus.Tests
         [Fact]
         public void TimeLimitedGroupIsTheRangeHoldingTheNumber()
         {
-            Assert.Equal("GroupA", ABTestHelper.GetTimeLimitedGroup(0));
-            Assert.Equal("GroupA", ABTestHelper.GetTimeLimitedGroup(49));
-            Assert.Equal("GroupB", ABTestHelper.GetTimeLimitedGroup(50));
-            Assert.Equal("GroupB", ABTestHelper.GetTimeLimitedGroup(99));
+            Assert.Equal("a", ABTestHelper.GetTimeLimitedGroup(0));
+            Assert.Equal("a", ABTestHelper.GetTimeLimitedGroup(49));
+            Assert.Equal("b", ABTestHelper.GetTimeLimitedGroup(50));
+            Assert.Equal("b", ABTestHelper.GetTimeLimitedGroup(99));
             Assert.Equal("", ABTestHelper.GetTimeLimitedGroup(100));
         }
 
