@@ -21,8 +21,15 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
             };
         }
         
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((NewUserLoginCodeViewModel)DataContext).LoadCommand.Execute(null);
+        }
+
         private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // Stops the view model's polling loop too.
+            ((NewUserLoginCodeViewModel)DataContext).IsClose = true;
             this.Close();
         }
     }

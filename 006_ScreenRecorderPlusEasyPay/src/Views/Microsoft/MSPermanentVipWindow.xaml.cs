@@ -1,4 +1,3 @@
-using Spreads.Utf8Json;
 using System;
 using System.IO;
 using System.Windows;
@@ -10,7 +9,7 @@ using ScreenRecorderPlus.EasyPay.ViewModels.Microsoft;
 using Windows.ApplicationModel.Store;
 using Windows.Foundation;
 using Windows.Services.Store;
-using ScreenRecorderPlus.EasyPay.Classes.SplitTesting;
+using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.EasyPay.Configs;
 
 namespace ScreenRecorderPlus.EasyPay.Views.Microsoft
@@ -67,7 +66,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.Microsoft
             switch (result.Status)
             {
                 case StorePurchaseStatus.Succeeded:
-                    EasyPayHelper.ReportPurchase?.Invoke(Utils.GetMicroSoftStoreProductKind(PermanentProduct), (int)(Utils.GetStoreProductAmount(PermanentProduct) * 100), PermanentProduct.Price.CurrencyCode, "microsoft");
+                    EasyPayHelper.ReportPurchase?.Invoke(Utils.GetMicroSoftStoreProductKind(PermanentProduct), (int)(Utils.GetStoreProductAmount(PermanentProduct) * 100), PermanentProduct.Price.CurrencyCode, "microsoft", null, true, false);
                     EasyPayHelper.SendNewDataBuriedPoint?.Invoke("录屏-Vip挽留弹窗页面-购买成功");
                     this.DialogResult = true;
                     break;

@@ -1,6 +1,6 @@
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.Microsoft;
-using ScreenRecorderPlus.EasyPay.Classes.SplitTesting;
+using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.EasyPay.Configs;
 using System;
 using System.Windows;
@@ -66,7 +66,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.Microsoft
             switch (result.Status)
             {
                 case StorePurchaseStatus.Succeeded:
-                    EasyPayHelper.ReportPurchase?.Invoke(Utils.GetMicroSoftStoreProductKind(PermanentProduct), (int)(Utils.GetStoreProductAmount(PermanentProduct) * 100), PermanentProduct.Price.CurrencyCode, "microsoft");
+                    EasyPayHelper.ReportPurchase?.Invoke(Utils.GetMicroSoftStoreProductKind(PermanentProduct), (int)(Utils.GetStoreProductAmount(PermanentProduct) * 100), PermanentProduct.Price.CurrencyCode, "microsoft", null, true, false);
                     EasyPayHelper.SendNewDataBuriedPoint?.Invoke("录屏-Vip挽留弹窗页面-购买成功");
                     this.DialogResult = true;
                     break;

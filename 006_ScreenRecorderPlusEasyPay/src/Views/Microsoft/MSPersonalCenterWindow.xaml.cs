@@ -1,3 +1,4 @@
+using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.Microsoft;
 using ScreenRecorderPlus.EasyPay.Configs;

@@ -1,4 +1,5 @@
 using HandyControl.Controls;
+using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.Tool;
@@ -49,6 +50,16 @@ namespace ScreenRecorderPlus.EasyPay.Views.Microsoft
         }
         #endregion
 
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as MSVipWindowViewModel)?.LoadedCommand.Execute(null);
+        }
+
+        private void Item_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as MSVipProductItemViewModel)?.LoadedCommand.Execute(null);
+        }
+
         /// <summary>
         /// Click handler for the top-right image. The retention check runs first, and the window is
         /// then closed whatever that check did.
@@ -95,7 +106,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.Microsoft
                 this.btnBuy.Content = LanguageHelper.GetValue("OpenVIP") + "  " + (e.AddedItems[0] as MSVipProductItemViewModel)?.ThisProduct.Price.FormattedPrice;
             }
             // Reports the chosen plan. Kinds not listed here send nothing.
-            switch (Utils.GetMicroSoftStoreProductKind((e.AddedItems[0] as MSVipProductItemViewModel)?.ThisProduct))
+            switch ((MicroSoftStoreProductKind)Utils.GetMicroSoftStoreProductKind((e.AddedItems[0] as MSVipProductItemViewModel)?.ThisProduct))
             {
                 case MicroSoftStoreProductKind.OneMonth:
                     EasyPayHelper.SendNewDataBuriedPoint?.Invoke($"录屏-Vip页面-月");

@@ -22,6 +22,24 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
             InitializeComponent();
         }
 
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as TorlaVexVIPWindowViewModel)?.LoadedCommand.Execute(null);
+        }
+
+        private void Item_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as TorlaVexVipProductItemViewModel)?.LoadedCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// A plan the user clicked gets its payment code.
+        /// </summary>
+        private void Products_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            (DataContext as TorlaVexVIPWindowViewModel)?.PaymentItemChanged.Execute(null);
+        }
+
         /// <summary>
         /// 点击关闭
         /// </summary>
