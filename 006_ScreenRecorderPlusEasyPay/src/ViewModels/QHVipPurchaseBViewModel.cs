@@ -8,12 +8,8 @@ using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
-using ScreenRecorderPlus.EasyPay.Classes.Response;
 using ScreenRecorderPlus.EasyPay.Configs;
-using ScreenRecorderPlus.EasyPay.HostedApp;
-using ScreenRecorderPlus.EasyPay.HttpService;
 using ScreenRecorderPlus.EasyPay.Models;
-using ScreenRecorderPlus.EasyPay.OK;
 using ScreenRecorderPlus.EasyPay.Tool;
 using ScreenRecorderPlus.EasyPay.Views;
 using SDK360Pay;
@@ -298,6 +294,30 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                 return GetPrivilegeStatus == PrivilegeStatus.Suc;
             }
         }
+
+        /// <summary>
+        /// 加载中(登录或会员权益)
+        /// </summary>
+        public bool IsShowCircleProgress => UserLoginStatus == LoginStatus.Loading || GetPrivilegeStatus == PrivilegeStatus.Loading;
+
+        /// <summary>
+        /// 已登录，可以购买
+        /// </summary>
+        public bool IsShowReadyBuy => UserLoginStatus == LoginStatus.Suc;
+
+        /// <summary>
+        /// 会员权益获取失败，可重新加载
+        /// </summary>
+        public bool IsShowReloading => GetPrivilegeStatus == PrivilegeStatus.Fail;
+
+        /// <summary>
+        /// 价格已取到，显示优惠
+        /// </summary>
+        public bool IsShowDiscount => PriceResult != null;
+
+        public bool IsShowDiscountNative => IsShowDiscount && PaymentConfig.IsTorlavexService;
+
+        public bool IsShowDiscountMicrosoft => IsShowDiscount && !PaymentConfig.IsTorlavexService;
 
         /// <summary>
         /// 购买按钮双击避免

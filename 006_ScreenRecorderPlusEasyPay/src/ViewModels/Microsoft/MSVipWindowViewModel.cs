@@ -1,7 +1,9 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.Microsoft;
+using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.Views.Microsoft;
 using System;
 using System.Collections.ObjectModel;
@@ -172,6 +174,18 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.Microsoft
         {
             EasyPayHelper.SendNewDataBuriedPoint?.Invoke("录屏-VIP页面");
             ThisWindow.loadingGd.Visibility = Visibility.Visible;
+            // The store's VIP products, once a window: the store context of the signed-in user.
+            if (VipProducts.Count == 0)
+            {
+                if (StoreHelper.storeContext == null)
+                {
+                    StoreHelper.storeContext = PaymentConfig.msUserInfo != null ? StoreHelper.InitStoreServices(PaymentConfig.msUserInfo) : StoreContext.GetDefault();
+                }
+                foreach (StoreProduct product in (await StoreHelper.GetAppSubscribes()).Values)
+                {
+                    VipProducts.Add(new MSVipProductItemViewModel { ThisProduct = product });
+                }
+            }
             // Preselects and marks the first product only if the list is already filled when the
             // window loads.
             if (VipProducts.Count > 0)

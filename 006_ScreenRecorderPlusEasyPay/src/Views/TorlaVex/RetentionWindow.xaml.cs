@@ -28,15 +28,15 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
         private CancellationToken token { get; set; }
         private Task CheckBuyStateTask { get; set; }
         public DispatcherTimer dispatcherTimer { get; set; }
-        private ViewModels.TorlaVex.TorlaVexVipProductItemViewModel PermanentItem { get; set; }
+        private EasyPay.ViewModels.TorlaVex.TorlaVexVipProductItemViewModel PermanentItem { get; set; }
         private string PaymentPrice { get; set; }
-        public RetentionWindow(ViewModels.TorlaVex.TorlaVexVipProductItemViewModel permanentItem)
+        public RetentionWindow(EasyPay.ViewModels.TorlaVex.TorlaVexVipProductItemViewModel permanentItem)
         {
             // Must run on the UI thread before any CheckBeginInvokeOnUI call, which uses the
             // dispatcher captured here.
             GalaSoft.MvvmLight.Threading.DispatcherHelper.Initialize();
             InitializeComponent();
-            this.DataContext = new ViewModels.TorlaVex.RetentionViewModel();
+            this.DataContext = new EasyPay.ViewModels.TorlaVex.RetentionViewModel();
             PermanentItem = permanentItem;
             if (PermanentItem != null)
             {
@@ -46,7 +46,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
             TorlaVexProductResponse response = Utils.GetSpecifyPrice();
             if (response != null && response.data != null)
             {
-                ViewModels.TorlaVex.TorlaVexVipProductItemViewModel temp = CopyProperties(permanentItem);
+                EasyPay.ViewModels.TorlaVex.TorlaVexVipProductItemViewModel temp = CopyProperties(permanentItem);
                 // First() throws if data is an empty list. The price then comes from the first
                 // returned product only.
                 double price = response.data.First().price;

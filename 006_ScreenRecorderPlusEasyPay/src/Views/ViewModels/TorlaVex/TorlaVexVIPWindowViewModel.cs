@@ -23,7 +23,6 @@ using ScreenRecorderPlus.EasyPay.LySDK;
 using ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex;
 using RestSharp;
 using ScreenRecorderPlus.EasyPay.Controls;
-using ScreenRecorderPlus.EasyPay.Models.Tencent;
 using ScreenRecorderPlus.EasyPay.Views;
 using Application = System.Windows.Application;
 using DataFormat = RestSharp.DataFormat;
