@@ -2,19 +2,14 @@ using Microsoft.Win32;
 
 namespace ScreenRecorderPlus.EasyPay.Classes
 {
-    /// <summary>
-    /// The user's own settings kept in the registry (HKEY_CURRENT_USER\Software\ScreenRecorderPlus).
-    /// </summary>
+    /// <summary>Small per-user values kept in the registry under HKCU\Software\ScreenRecorderPlus.</summary>
     public static class UserConfigureHelper
     {
         private const string KeyPath = @"Software\ScreenRecorderPlus";
 
-        /// <summary>
-        /// The value stored under name, or null when there is none.
-        /// </summary>
         public static object GetRegistryKeyValue(string name)
         {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(KeyPath))
+            using (var key = Registry.CurrentUser.OpenSubKey(KeyPath))
             {
                 return key?.GetValue(name);
             }
@@ -22,7 +17,7 @@ namespace ScreenRecorderPlus.EasyPay.Classes
 
         public static void SetRegistryKey(string name, string value)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyPath))
+            using (var key = Registry.CurrentUser.CreateSubKey(KeyPath))
             {
                 key.SetValue(name, value);
             }

@@ -13,7 +13,8 @@ namespace ScreenRecorderPlus.EasyPay.Views
         {
             InitializeComponent();
             Owner = owner;
-            DataContext = new PublicAccountLoginViewModel { ThisWindow = this };
+            // The window is no Dialog, so its buy button's CloseAction closes it here.
+            DataContext = new PublicAccountLoginViewModel { ThisWindow = this, CloseAction = Close };
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -1,11 +1,11 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.Microsoft;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.Views.Microsoft;
 using System;
+using ScreenRecorderPlus.Core.Helpers;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Interop;

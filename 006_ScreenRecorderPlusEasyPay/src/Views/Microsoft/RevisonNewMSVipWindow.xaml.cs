@@ -1,11 +1,11 @@
 using HandyControl.Controls;
-using ScreenRecorderPlus.Core.Helpers;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Configs;
 using ScreenRecorderPlus.EasyPay.Tool;
 using ScreenRecorderPlus.EasyPay.ViewModels;
 using ScreenRecorderPlus.EasyPay.ViewModels.Microsoft;
 using System;
+using ScreenRecorderPlus.Core.Helpers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using RestSharp;
+using DataFormat = RestSharp.DataFormat;
 using ScreenRecorderPlus.EasyPay.Classes;
 using ScreenRecorderPlus.EasyPay.Classes.TorlaVex;
 using ScreenRecorderPlus.EasyPay.Configs;

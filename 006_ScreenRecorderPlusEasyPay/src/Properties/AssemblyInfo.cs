@@ -1,4 +1,4 @@
 using System.Windows;
 
-// The controls' default styles (RadiumCornerHoverImageButton) are in this assembly's Themes/Generic.xaml.
+// The default style of RadiumCornerHoverImageButton is in Themes/Generic.xaml of this assembly.
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
