@@ -493,7 +493,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                                         Subject = item.subject,
                                         VIPType = item.buyCount,
                                         Describe = "折合: ￥0.01元/天",
-                                        OriginalPrice = IsUseCoupon ? $"￥198" : "",
+                                        OriginalPrice = IsUseCoupon ? $"¥198" : "",
                                         IsShowTag = true,
                                         TagText = $"立减{Convert.ToInt32(100)}",
                                         DisplayPrice = "¥" + item.price
@@ -508,7 +508,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                                         StoreID = item.functionId,
                                         VIPType = item.buyCount,
                                         Describe = "折合: ￥0.01元/天",
-                                        OriginalPrice = IsUseCoupon ? $"￥198" : "",
+                                        OriginalPrice = IsUseCoupon ? $"¥198" : "",
                                         TagText = $"立减{Convert.ToInt32(100)}",
                                     });
                             }
