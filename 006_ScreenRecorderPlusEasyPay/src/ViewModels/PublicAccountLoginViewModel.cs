@@ -271,6 +271,13 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
         #region 注销账号
         private void AccountCancellation()
         {
+            // The typed confirmation and the server call are the account cancellation window's;
+            // a cancelled account is logged out.
+            var window = new Views.TorlaVex.AccountCancellationWindow { Owner = ThisWindow };
+            if (window.ShowDialog() == true)
+            {
+                Logout();
+            }
         }
         #endregion
 

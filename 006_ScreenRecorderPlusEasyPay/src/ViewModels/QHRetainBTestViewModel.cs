@@ -236,6 +236,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
         private async void Login()
         {
             EasyPayHelper.ShowPersonalCenterWindow(true, Application.Current.MainWindow);
+            // Signed in now: the payment code instead of the login view.
+            PriceSelectionChange();
         }
         /// <summary>
         /// 关闭倒计时计时器事件。

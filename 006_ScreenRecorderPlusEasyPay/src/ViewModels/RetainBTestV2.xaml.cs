@@ -231,7 +231,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             CountdownHelper.CountdownTask += CountdownHelper_CountdownTask;     //计时功能
 
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>
-              (this, "BritelinLogin", BritelinLoginAction);
+              (this, "LenvoLogin", BritelinLoginAction);
 
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<string>
                (this, "CloseSaveVideoLimit", CloseSaveVideoLimitAction);
@@ -395,6 +395,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
         private async void Login()
         {
             EasyPayHelper.ShowPersonalCenterWindow(true, Application.Current.MainWindow);
+            // Signed in now: the payment code instead of the login view.
+            PriceSelectionChange();
         }
 
         #endregion
