@@ -117,8 +117,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             set
             {
                 loginStatus = value;
-                RaisePropertyChanged("IsShowCircleProgress");
-                RaisePropertyChanged("IsShowReadyBuy");
+                RaisePropertyChanged(nameof(IsShowCircleProgress));
+                RaisePropertyChanged(nameof(IsShowReadyBuy));
                 if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal)
                 {
                     GeneratedQRCode(LoginType.LenovoLY);
@@ -259,8 +259,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                 // No equality check, so the three dependent flags are re-raised on every
                 // assignment.
                 getPrivilegeStatus = value;
-                RaisePropertyChanged("IsShowCircleProgress");
-                RaisePropertyChanged("IsShowReloading");
+                RaisePropertyChanged(nameof(IsShowCircleProgress));
+                RaisePropertyChanged(nameof(IsShowReloading));
                 RaisePropertyChanged(nameof(IsShowVIPPrivilege));
             }
         }
@@ -556,9 +556,9 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             if (priceResult != null && priceResult.data != null)
             {
                 PriceResult = priceResult;
-                RaisePropertyChanged("IsShowDiscount");
-                RaisePropertyChanged("IsShowDiscountNative");
-                RaisePropertyChanged("IsShowDiscountMicrosoft");
+                RaisePropertyChanged(nameof(IsShowDiscount));
+                RaisePropertyChanged(nameof(IsShowDiscountNative));
+                RaisePropertyChanged(nameof(IsShowDiscountMicrosoft));
                 PurchaseItems.Clear();
                 //获取优惠价格
                 priceResult.data = priceResult.data.OrderByDescending(d => d.buyCount).ToList();
