@@ -48,9 +48,27 @@ namespace ScreenRecorderPlus.EasyPay.Configs
         public static string LenovoIntermodalToken_URL { get; set; } = PayServer + "lenovo/token";
         public static string WECHATLOGINURL { get; set; } = "http://open.weixin.qq.com/sns/oauth2/access_token";
         public static string CreatePaymentUrl => LyHelp.CreatePaymentUrl;
+        /// <summary>The WeChat official-account ticket server (360 build sign-in).</summary>
+        public static string PUBLICACCOUNTURL { get; set; } = "http://publicaccount.example";
+        /// <summary>The server the 360 build reports its orders to.</summary>
+        public static string QH360ORDERURL { get; set; } = "http://pay.example";
 
-        /// <summary>The signed-in TorlaVex user, or null.</summary>
-        public static TorlaVexUser NPUser { get; set; }
+        private static TorlaVexUser npUser;
+
+        /// <summary>The signed-in TorlaVex user, or null. Signing in or out raises EasyPayHelper.LoginStatusChanged.</summary>
+        public static TorlaVexUser NPUser
+        {
+            get { return npUser; }
+            set
+            {
+                bool changed = (npUser == null) != (value == null);
+                npUser = value;
+                if (changed)
+                {
+                    EasyPayHelper.LoginStatusChanged?.Invoke();
+                }
+            }
+        }
 
         /// <summary>The Windows user of the Microsoft Store build.</summary>
         public static Windows.System.User msUserInfo { get; set; }
@@ -64,8 +82,8 @@ namespace ScreenRecorderPlus.EasyPay.Configs
         /// <summary>The session file in %TEMP% that the logins write and the start-up restore reads.</summary>
         public static string QHLy_CacheFileName { get; set; } = "recorderLoginInfo.xml";
 
-        /// <summary>The program's settings file; its creation time starts the one-day offer.</summary>
-        public static string newConfigPath => Path.Combine(EasyPayHelper.CreateFileDirectoryIfNeed("Config"), "config.json");
+        /// <summary>The program's settings file (SettingConfig.json, written by Core); its creation time starts the one-day offer.</summary>
+        public static string newConfigPath => Path.Combine(EasyPayHelper.GetRootFolder(), "SettingConfig.json");
 
         /// <summary>Where older versions kept the settings file.</summary>
         public static string oldConfigPath => Path.Combine(EasyPayHelper.GetRootFolder(), "config.json");
