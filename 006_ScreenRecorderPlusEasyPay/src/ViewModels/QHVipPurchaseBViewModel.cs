@@ -117,8 +117,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             set
             {
                 loginStatus = value;
-                RaisePropertyChanged("IsShowCircleProgress");
-                RaisePropertyChanged("IsShowReadyBuy");
+                RaisePropertyChanged(nameof(IsShowCircleProgress));
+                RaisePropertyChanged(nameof(IsShowReadyBuy));
                 if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal)
                 {
                     GeneratedQRCode(LoginType.LenovoLY);
@@ -259,8 +259,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                 // No equality check, so the three dependent flags are re-raised on every
                 // assignment.
                 getPrivilegeStatus = value;
-                RaisePropertyChanged("IsShowCircleProgress");
-                RaisePropertyChanged("IsShowReloading");
+                RaisePropertyChanged(nameof(IsShowCircleProgress));
+                RaisePropertyChanged(nameof(IsShowReloading));
                 RaisePropertyChanged(nameof(IsShowVIPPrivilege));
             }
         }
@@ -294,6 +294,30 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                 return GetPrivilegeStatus == PrivilegeStatus.Suc;
             }
         }
+
+        /// <summary>
+        /// 加载中(登录或会员权益)
+        /// </summary>
+        public bool IsShowCircleProgress => UserLoginStatus == LoginStatus.Loading || GetPrivilegeStatus == PrivilegeStatus.Loading;
+
+        /// <summary>
+        /// 已登录，可以购买
+        /// </summary>
+        public bool IsShowReadyBuy => UserLoginStatus == LoginStatus.Suc;
+
+        /// <summary>
+        /// 会员权益获取失败，可重新加载
+        /// </summary>
+        public bool IsShowReloading => GetPrivilegeStatus == PrivilegeStatus.Fail;
+
+        /// <summary>
+        /// 价格已取到，显示优惠
+        /// </summary>
+        public bool IsShowDiscount => PriceResult != null;
+
+        public bool IsShowDiscountNative => IsShowDiscount && PaymentConfig.IsTorlavexService;
+
+        public bool IsShowDiscountMicrosoft => IsShowDiscount && !PaymentConfig.IsTorlavexService;
 
         /// <summary>
         /// 购买按钮双击避免
@@ -532,9 +556,9 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             if (priceResult != null && priceResult.data != null)
             {
                 PriceResult = priceResult;
-                RaisePropertyChanged("IsShowDiscount");
-                RaisePropertyChanged("IsShowDiscountNative");
-                RaisePropertyChanged("IsShowDiscountMicrosoft");
+                RaisePropertyChanged(nameof(IsShowDiscount));
+                RaisePropertyChanged(nameof(IsShowDiscountNative));
+                RaisePropertyChanged(nameof(IsShowDiscountMicrosoft));
                 PurchaseItems.Clear();
                 //获取优惠价格
                 priceResult.data = priceResult.data.OrderByDescending(d => d.buyCount).ToList();

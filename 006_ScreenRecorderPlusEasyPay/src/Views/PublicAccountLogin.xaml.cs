@@ -4,16 +4,22 @@ using ScreenRecorderPlus.EasyPay.ViewModels;
 namespace ScreenRecorderPlus.EasyPay.Views
 {
     /// <summary>
-    /// WeChat official-account QR sign-in and the account view of the 360 build (PublicAccountLoginViewModel).
+    /// The 360 platform's account window: the account when signed in, else the WeChat official
+    /// account's QR code, polled until the user has scanned it.
     /// </summary>
     public partial class PublicAccountLogin : Window
     {
         public PublicAccountLogin(Window owner)
         {
             InitializeComponent();
-            var viewModel = new PublicAccountLoginViewModel { ThisWindow = this };
-            viewModel.CloseAction = Close;
-            DataContext = viewModel;
+            Owner = owner;
+            // The window is no Dialog, so its buy button's CloseAction closes it here.
+            DataContext = new PublicAccountLoginViewModel { ThisWindow = this, CloseAction = Close };
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((PublicAccountLoginViewModel)DataContext).LoadCommand.Execute(null);
         }
     }
 }

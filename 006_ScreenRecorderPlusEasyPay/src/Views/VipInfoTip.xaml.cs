@@ -1,16 +1,22 @@
 using System.Windows;
+using System.Windows.Input;
 
 namespace ScreenRecorderPlus.EasyPay.Views
 {
     /// <summary>
-    /// Tells a VIP until when the membership runs, instead of a purchase page.
+    /// Told to a member who opens the VIP page: he is VIP until the given day.
     /// </summary>
     public partial class VipInfoTip : Window
     {
-        public VipInfoTip(string expiry)
+        public VipInfoTip(string expireDate)
         {
             InitializeComponent();
-            tbExpire.Text = expiry + " 到期";
+            tbExpire.Text = expireDate + " 到期";
+        }
+
+        private void Close(object sender, MouseButtonEventArgs e)
+        {
+            Close();
         }
 
         private void Ok_Click(object sender, RoutedEventArgs e)

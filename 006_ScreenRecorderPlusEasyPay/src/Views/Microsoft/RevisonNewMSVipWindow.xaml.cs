@@ -50,6 +50,16 @@ namespace ScreenRecorderPlus.EasyPay.Views.Microsoft
         }
         #endregion
 
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            (DataContext as MSVipWindowViewModel)?.LoadedCommand.Execute(null);
+        }
+
+        private void Item_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as MSVipProductItemViewModel)?.LoadedCommand.Execute(null);
+        }
+
         /// <summary>
         /// Click handler for the top-right image. The retention check runs first, and the window is
         /// then closed whatever that check did.
