@@ -869,7 +869,10 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 // The progress window is only created here, owned by the main window;
                 // InitRecordState closes it.
                 ViewSingletonProvider.GetInstance.Progress = new ProgressWindow { Owner = ViewSingletonProvider.GetInstance.Main };
-                GetRecorder.Stop();
+                // It is shown while a worker stops the recorder (which finishes the file); the
+                // worker closes it with DialogResult.
+                new Task(StopRecordingAndShowProgressWindow).Start();
+                ViewSingletonProvider.GetInstance.Progress.ShowDialog();
                 
                 // A non-empty ChanageVoiceList means the recording was written as several
                 // segments, which are merged into a new file.
