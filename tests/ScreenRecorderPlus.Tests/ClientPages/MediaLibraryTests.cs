@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using ScreenRecorderPlus.Client.Classes.ABTest;
 using ScreenRecorderPlus.Client.ViewModels.MediaLibrary;
 using ScreenRecorderPlus.Core.Configs;
 using ScreenRecorderPlus.Tests.Core;
@@ -51,7 +52,8 @@ namespace ScreenRecorderPlus.Tests.ClientPages
         [Fact]
         public void LeftoverTempRecordingsComeOldestFirst()
         {
-            string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ScreenRecorderPlus", "ScreenRecorderFiles_temp", "test-" + Guid.NewGuid().ToString("N"));
+            // A day folder of its own in the temp folder the recorder writes to (GetVideoPath).
+            string temp = Path.Combine(PathUtils.CreateFileDirectoryIfNeed("ScreenRecorderFiles_temp"), "test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(temp);
             try
             {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight;
+using ScreenRecorderPlus.Client.Classes.ABTest;
 using ScreenRecorderPlus.Core.Configs;
 
 namespace ScreenRecorderPlus.Client.ViewModels.MediaLibrary
@@ -46,7 +47,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.MediaLibrary
         /// </summary>
         public List<FileInfo> GetCurrentTempVideoFiles()
         {
-            return ListMediaFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ScreenRecorderPlus", "ScreenRecorderFiles_temp"));
+            return ListMediaFiles(PathUtils.CreateFileDirectoryIfNeed("ScreenRecorderFiles_temp"));
         }
 
         /// <summary>
