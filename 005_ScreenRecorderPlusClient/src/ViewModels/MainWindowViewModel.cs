@@ -859,6 +859,9 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 {
                     return;
                 }
+                // The clock stops before the progress dialog pumps, so an automatic stop does not
+                // queue a second stop while this one runs.
+                OneSecondFireTimer?.Stop();
 
                 var Parameters1 = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("stopRecording", requestId) };
                 NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", Parameters1);
