@@ -238,6 +238,9 @@ namespace ScreenRecorderPlus.Client
                     };
 
                     NetPowAnalysisManager.ReportCustomEvent("np_callback_event", kalist3);
+                    // The install funnel is reported once: the flag is kept for later starts.
+                    SettingConfigSingletonProvider.GetInstance.IsFirstActive = true;
+                    SettingConfigSingletonProvider.GetInstance.SaveConfig();
                 }
             }
         }
