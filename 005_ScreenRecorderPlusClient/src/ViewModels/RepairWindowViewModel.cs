@@ -104,14 +104,16 @@ namespace ScreenRecorderPlus.Client.ViewModels
             info.RedirectStandardError = true;
             Process p = new Process();
             p.ErrorDataReceived += new DataReceivedEventHandler(FormatInfo);
+            p.OutputDataReceived += new DataReceivedEventHandler(FormatInfo);
             // The selected reference recording goes first and the file to repair second. Each path
             // is quoted so that spaces survive.
             info.Arguments = "\"" + validVedio + "\" \"" + brokenVedio + "\" ";
             p.StartInfo = info;
             p.Start();
-            // Asynchronous stderr reading can only begin after Start. Each line goes to
-            // FormatInfo.
+            // Asynchronous reading of stderr and stdout can only begin after Start; both are drained
+            // so a full pipe cannot stall the tool. Each line goes to FormatInfo.
             p.BeginErrorReadLine();
+            p.BeginOutputReadLine();
             p.WaitForExit();
             p.Close();
             p.Dispose();

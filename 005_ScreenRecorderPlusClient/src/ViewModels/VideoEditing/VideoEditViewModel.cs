@@ -432,15 +432,14 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         public void OpenExportVideo()
         {
             // File.Exists returns false for null or a file not yet written, so the source
-            // recording is opened instead. Process.Start opens a path with its associated
-            // application.
+            // recording is opened instead. The shell opens the path with its associated application.
             if (File.Exists(OutPutPath))
             {
-                Process.Start(OutPutPath);
+                Process.Start(new ProcessStartInfo(OutPutPath) { UseShellExecute = true });
             }
             else
             {
-                Process.Start(InPutPath);
+                Process.Start(new ProcessStartInfo(InPutPath) { UseShellExecute = true });
             }
         }
         // 打开当前编辑视频文件夹命令
