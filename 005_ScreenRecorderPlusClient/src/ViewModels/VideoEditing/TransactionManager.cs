@@ -17,7 +17,8 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
     /// </summary>
     public class TransactionManager
     {
-        public static TransactionManager Instance { get; } = new TransactionManager();
+        /// <summary>The edits of the video being edited; each editor window starts a new one.</summary>
+        public static TransactionManager Instance { get; internal set; } = new TransactionManager();
 
         private readonly Stack<ITransaction> undoStack = new Stack<ITransaction>();
         private readonly Stack<ITransaction> redoStack = new Stack<ITransaction>();

@@ -15,8 +15,10 @@ namespace ScreenRecorderPlus.Client.Views
     {
         public VideoEditingWindow(string videoPath)
         {
-            // Each editing starts with a new view model (and player), without the last video's edits.
+            // Each editing starts with a new view model (and player) and undo history, without the last
+            // video's edits.
             ViewModelLocator.ReRegisterVideoEditViewModel();
+            TransactionManager.Instance = new TransactionManager();
             var viewModel = ServiceLocator.Current.GetInstance<VideoEditViewModel>();
             DataContext = viewModel;
             InitializeComponent();
