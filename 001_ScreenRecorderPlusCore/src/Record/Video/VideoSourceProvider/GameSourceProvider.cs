@@ -124,6 +124,10 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
         public void Stop()
         {
             _rec?.Stop();
+            // ScreenRecorderLib finishes writing the file after Stop returns; the file is used
+            // (joined, copied) as soon as this returns, so wait until the recorder is idle.
+            while (_rec != null && _rec.Status != RecorderStatus.Idle)
+                System.Threading.Thread.Sleep(50);
         }
     }
 }
