@@ -73,10 +73,9 @@ namespace ScreenRecorderPlus.EasyPay
                             }
                             PaymentConfig.NPUser = new TorlaVexUser();
                             PaymentConfig.NPUser.realUserId = snapGetToken.userId;
-                            // fakeUserId comes from the cache, not from the response. If the key
-                            // is missing, the indexer throws, and the catch sends the flow into
-                            // the clearing path.
-                            PaymentConfig.NPUser.fakeUserId = result["fakeUserId"];
+                            // fakeUserId comes from the cache, not from the response: the logins
+                            // write it as "fakeUserId", the official-account login (360) as "userId".
+                            PaymentConfig.NPUser.fakeUserId = result.TryGetValue("fakeUserId", out string cachedUserId) ? cachedUserId : result["userId"];
                             PaymentConfig.NPUser.accessToken = snapGetToken.accessToken;
                             PaymentConfig.NPUser.isVip = snapGetToken.isR;
                             PaymentConfig.NPUser.timeExpire = snapGetToken.timeExpire;
