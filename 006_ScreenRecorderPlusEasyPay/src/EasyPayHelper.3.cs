@@ -307,14 +307,12 @@ namespace ScreenRecorderPlus.EasyPay
         }
 
         /// <summary>
-        /// Always completes with false.
+        /// The TorlaVex sign-in of the Lenovo account (loginPlatform "LX"), which tells the open
+        /// purchase windows ("LenvoLogin").
         /// </summary>
         public static Task<bool> GetLeveModeUserInfo(string leveID, string packageName, bool isAutoLogin)
         {
-            return Task.Run(() =>
-            {
-                return false;
-            });
+            return IntermodalLogin(leveID, packageName, isAutoLogin);
         }
 
         #endregion
