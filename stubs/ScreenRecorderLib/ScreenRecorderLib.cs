@@ -1,9 +1,20 @@
-// Stand-in for ScreenRecorderLib (DXGI screen capture and H.264 encoder): the recorder keeps its
-// status and raises its events; it captures and writes nothing. Only the members the program calls.
+// Stand-in for ScreenRecorderLib (DXGI screen capture and H.264 encoder): the recorder captures
+// the screen with GDI and the sound with NAudio, and hands the encoding on to the ffmpeg program
+// through the AForge stand-in's VideoFileWriter. Only the members the program calls.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using AForge.Video;
+using AForge.Video.FFMPEG;
+using NAudio.CoreAudioApi;
+using NAudio.Wave;
 
 namespace ScreenRecorderLib
 {
@@ -85,8 +96,20 @@ namespace ScreenRecorderLib
         public string Error { get; }
     }
 
+    /// <summary>
+    /// Captures its displays with GDI (the AForge stand-in's ScreenCaptureStream) into a video
+    /// that ffmpeg encodes (the AForge stand-in's VideoFileWriter), and the speaker (WASAPI
+    /// loopback) and microphone with NAudio into wave files; Stop has ffmpeg mux them into the file.
+    /// </summary>
     public class Recorder : IDisposable
     {
+        private readonly object gate = new object();
+        private readonly Stopwatch clock = new Stopwatch();
+        private readonly List<Sound> sounds = new List<Sound>();
+        private ScreenCaptureStream capture;
+        private VideoFileWriter writer;
+        private string path;
+
         private Recorder(RecorderOptions options) { Options = options; }
         public RecorderOptions Options { get; }
         public RecorderStatus Status { get; private set; } = RecorderStatus.Idle;
@@ -99,15 +122,148 @@ namespace ScreenRecorderLib
         {
             if (string.IsNullOrEmpty(path) || Options.SourceOptions.RecordingSources.Count == 0)
             {
-                OnRecordingFailed?.Invoke(this, new RecordingFailedEventArgs("No output path or recording source."));
+                Fail("No output path or recording source.");
                 return;
             }
+            this.path = path;
+            // The displays' bounds on the desktop, as they are arranged there.
+            Rectangle area = Options.SourceOptions.RecordingSources.OfType<DisplayRecordingSource>()
+                .Select(source => Screen.AllScreens.First(s => s.DeviceName == source.DeviceName).Bounds)
+                .Aggregate(Rectangle.Union);
+            int framerate = Options.VideoEncoderOptions.Framerate;
+            writer = new VideoFileWriter();
+            try
+            {
+                // ffmpeg's encoder for MP4; Quality 100 gives a quarter bit a pixel a frame.
+                writer.Open(path + ".video.mp4", area.Width, area.Height, framerate, VideoCodec.Default,
+                    (int)((long)area.Width * area.Height * framerate * Options.VideoEncoderOptions.Quality / 400));
+            }
+            catch (IOException e)
+            {
+                Fail(e.Message);
+                return;
+            }
+            AudioOptions audio = Options.AudioOptions;
+            if (audio.IsAudioEnabled && audio.IsOutputDeviceEnabled)
+                sounds.Add(new Sound(this, new WasapiLoopbackCapture(), path + ".speaker.wav", audio.OutputVolume));
+            if (audio.IsAudioEnabled && audio.IsInputDeviceEnabled)
+                sounds.Add(new Sound(this, new WasapiCapture(), path + ".mic.wav", audio.InputVolume));
+            capture = new ScreenCaptureStream(area, 1000 / framerate);
+            capture.NewFrame += (s, e) =>
+            {
+                try
+                {
+                    writer.WriteVideoFrame(e.Frame, clock.Elapsed);
+                }
+                catch (IOException)
+                {
+                    // ffmpeg has ended: the frame is dropped, and Stop reports the failure.
+                }
+            };
             Status = RecorderStatus.Recording;
+            clock.Start();
+            sounds.ForEach(sound => sound.Capture.StartRecording());
+            capture.Start();
         }
 
-        public void Pause() { if (Status == RecorderStatus.Recording) Status = RecorderStatus.Paused; }
-        public void Resume() { if (Status == RecorderStatus.Paused) Status = RecorderStatus.Recording; }
-        public void Stop() => Status = RecorderStatus.Idle;
+        public void Pause()
+        {
+            lock (gate)
+            {
+                if (Status != RecorderStatus.Recording) return;
+                Status = RecorderStatus.Paused;
+                clock.Stop();
+                capture.Stop();
+            }
+        }
+
+        public void Resume()
+        {
+            lock (gate)
+            {
+                if (Status != RecorderStatus.Paused) return;
+                Status = RecorderStatus.Recording;
+                clock.Start();
+                capture.Start();
+            }
+        }
+
+        /// <summary>Stops the captures; the file is finished on another thread, then Status is Idle.</summary>
+        public void Stop()
+        {
+            lock (gate)
+            {
+                if (Status != RecorderStatus.Recording && Status != RecorderStatus.Paused) return;
+                Status = RecorderStatus.Finishing;
+                clock.Stop();
+                capture.Stop();
+                sounds.ForEach(sound => sound.Capture.StopRecording());
+            }
+            Task.Run(() =>
+            {
+                writer.Close();
+                string inputs = $" -i \"{path}.video.mp4\"", filters = "", mix = "";
+                for (int i = 1; i <= sounds.Count; i++)
+                {
+                    Sound sound = sounds[i - 1];
+                    sound.Stopped.Wait();
+                    sound.Capture.Dispose();
+                    inputs += $" -i \"{sound.FilePath}\"";
+                    filters += $"[{i}:a]volume={sound.Volume.ToString(CultureInfo.InvariantCulture)}[a{i}];";
+                    mix += $"[a{i}]";
+                }
+                string audioArguments = sounds.Count == 0 ? "" : $" -filter_complex \"{filters}{mix}amix=inputs={sounds.Count}:duration=longest:normalize=0[a]\" -map 0:v -map \"[a]\" -c:a aac";
+                string fastStart = Options.VideoEncoderOptions.IsMp4FastStartEnabled ? " -movflags +faststart" : "";
+                int exitCode;
+                using (Process ffmpeg = Process.Start(new ProcessStartInfo(VideoFileWriter.FFmpegPath,
+                    $"-y -hide_banner -loglevel error{inputs}{audioArguments} -c:v copy{fastStart} \"{path}\"") { UseShellExecute = false, CreateNoWindow = true }))
+                {
+                    ffmpeg.WaitForExit();
+                    exitCode = ffmpeg.ExitCode;
+                }
+                File.Delete(path + ".video.mp4");
+                sounds.ForEach(sound => File.Delete(sound.FilePath));
+                sounds.Clear();
+                if (exitCode == 0)
+                    Status = RecorderStatus.Idle;
+                else
+                    Fail($"ffmpeg could not finish {path} (exit code {exitCode}).");
+            });
+        }
+
         public void Dispose() => Stop();
+
+        /// <summary>Idle again; the failure is raised on another thread than the caller's.</summary>
+        private void Fail(string error)
+        {
+            Status = RecorderStatus.Idle;
+            Task.Run(() => OnRecordingFailed?.Invoke(this, new RecordingFailedEventArgs(error)));
+        }
+
+        /// <summary>A sound capture written to a wave file while the recorder is recording.</summary>
+        private class Sound
+        {
+            public Sound(Recorder recorder, WasapiCapture capture, string filePath, float volume)
+            {
+                Capture = capture;
+                FilePath = filePath;
+                Volume = volume;
+                var file = new WaveFileWriter(filePath, capture.WaveFormat);
+                capture.DataAvailable += (s, e) =>
+                {
+                    if (recorder.Status == RecorderStatus.Recording) file.Write(e.Buffer, 0, e.BytesRecorded);
+                };
+                capture.RecordingStopped += (s, e) =>
+                {
+                    file.Dispose();
+                    Stopped.Set();
+                };
+            }
+
+            public WasapiCapture Capture { get; }
+            public string FilePath { get; }
+            public float Volume { get; }
+            public ManualResetEventSlim Stopped { get; } = new ManualResetEventSlim();
+        }
     }
 }
