@@ -190,6 +190,7 @@ namespace ScreenRecorderPlus.EasyPay
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.SEM
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Tencent
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Qihu360
+                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.ScreenPlus
                     || PaymentConfig.ServicesPlatform == default(PayServicesPlatform))
                 {
                     TorlaVexVIPWindow vipWindow = new TorlaVexVIPWindow();
