@@ -96,7 +96,11 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
         public void Start()
         {
             // The file name ends in "Screen.mp4" and uses the camera's own frame rate and the bit
-            // rate of the selected quality.
+            // rate of the selected quality. The pause span and begin time are set before the
+            // writer exists, so the camera's running frames are never stamped from an earlier
+            // begin time and the first frame's timestamp starts near zero.
+            RecordingConfig.ParseSpan = TimeSpan.Zero;
+            RecordingConfig.BeginTime = DateTime.Now;
             VideoWriter = new VideoFileWriter();
             lock (obj)
             {
@@ -108,10 +112,6 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
                 VideoCodec.MPEG4,
                 RecordingConfig.SelectedBitRate);
             }
-            // The pause span is reset before the begin time is taken, so the first frame's
-            // timestamp starts near zero.
-            RecordingConfig.ParseSpan = TimeSpan.Zero;
-            RecordingConfig.BeginTime = DateTime.Now;
         }
         /// <summary>
         /// 暂停
