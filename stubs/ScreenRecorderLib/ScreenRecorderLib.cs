@@ -108,7 +108,7 @@ namespace ScreenRecorderLib
         private readonly List<Sound> sounds = new List<Sound>();
         private ScreenCaptureStream capture;
         private VideoFileWriter writer;
-        private string path;
+        private string path, videoPath;
 
         private Recorder(RecorderOptions options) { Options = options; }
         public RecorderOptions Options { get; }
@@ -126,6 +126,7 @@ namespace ScreenRecorderLib
                 return;
             }
             this.path = path;
+            videoPath = path + ".video.mp4";
             // The displays' bounds on the desktop, as they are arranged there.
             Rectangle area = Options.SourceOptions.RecordingSources.OfType<DisplayRecordingSource>()
                 .Select(source => Screen.AllScreens.First(s => s.DeviceName == source.DeviceName).Bounds)
@@ -135,7 +136,7 @@ namespace ScreenRecorderLib
             try
             {
                 // ffmpeg's encoder for MP4; Quality 100 gives a quarter bit a pixel a frame.
-                writer.Open(path + ".video.mp4", area.Width, area.Height, framerate, VideoCodec.Default,
+                writer.Open(videoPath, area.Width, area.Height, framerate, VideoCodec.Default,
                     (int)((long)area.Width * area.Height * framerate * Options.VideoEncoderOptions.Quality / 400));
             }
             catch (IOException e)
@@ -202,7 +203,7 @@ namespace ScreenRecorderLib
             Task.Run(() =>
             {
                 writer.Close();
-                string inputs = $" -i \"{path}.video.mp4\"", filters = "", mix = "";
+                string inputs = $" -i \"{videoPath}\"", filters = "", mix = "";
                 for (int i = 1; i <= sounds.Count; i++)
                 {
                     Sound sound = sounds[i - 1];
@@ -221,7 +222,7 @@ namespace ScreenRecorderLib
                     ffmpeg.WaitForExit();
                     exitCode = ffmpeg.ExitCode;
                 }
-                File.Delete(path + ".video.mp4");
+                File.Delete(videoPath);
                 sounds.ForEach(sound => File.Delete(sound.FilePath));
                 sounds.Clear();
                 if (exitCode == 0)
