@@ -6,6 +6,7 @@ using ScreenRecorderPlus.Core.Classes;
 using ScreenRecorderPlus.Core.Configs;
 using ScreenRecorderPlus.Core.Helpers;
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 
@@ -114,11 +115,12 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
         }
 
         /// <summary>
-        /// This is thrown on the recorder's event thread, not back to the caller of Start.
+        /// This is raised on the recorder's event thread, not back to the caller of Start, so an
+        /// exception here would end the program: the failure is traced instead.
         /// </summary>
         private void Rec_OnRecordingFailed(object sender, RecordingFailedEventArgs e)
         {
-            throw new Exception("Error:" + e.Error);
+            Trace.TraceError("Error:" + e.Error);
         }
 
         public void Stop()
