@@ -30,6 +30,11 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         /// 0 outside a press; see VideoSliderSetter_ValueChanged for the cycle it drives.
         /// </summary>
         private int UpdataValueTime;
+        /// <summary>
+        /// Failed exports so far, kept across calls so that the third failure asks the user to
+        /// contact support.
+        /// </summary>
+        private int exportCount;
         public VideoCutPositionRecord startCutPoint;
         public VideoCutPositionRecord endCutPoint;
         public VideoDeleteIntervalRecord cutPointArea;
@@ -361,12 +366,12 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             UpdataValueTime = 0;
             ReleaseMouseCapture();
             HideVideoSliderSetter();
-            // videoSlider.Value is bound two-way to Value. This assignment therefore runs
-            // OnValueChanged, and with it SkipDeleteVideoInterval, before ValueSetter is written
-            // on the next line. CalculatePointXPosition reads videoSlider.Value, so it must stay
-            // after this assignment.
-            videoSlider.Value = videoSliderSetter.Value;
+            // videoSlider.Value is bound two-way to Value. Its assignment therefore runs
+            // OnValueChanged, and with it SkipDeleteVideoInterval, after ValueSetter is written,
+            // so a skip past a deleted interval is the value that stays. CalculatePointXPosition
+            // reads videoSlider.Value, so it must stay after this assignment.
             ValueSetter = videoSliderSetter.Value;
+            videoSlider.Value = videoSliderSetter.Value;
 
             //拿videoSliderSetter的值算出坐标，这样放大后curPointLine、curPointBorder的位置会是准确的
             CalculatePointXPosition();
@@ -857,7 +862,6 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
 
         private bool ExportVideoPart()
         {
-            int exportCount = 0;
             BaseOperations();
             // startCutPoint and endCutPoint are assigned only when markers exist. Copying them
             // gives cutPointArea records that are not shared with the marker objects.
@@ -963,8 +967,8 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             try
             {
                 // No markers means nothing was edited, so the edit view closes without exporting.
-                // Exceptions in this method are caught and dropped, so none reach the command
-                // callback.
+                // Exceptions in this method are caught and reported to the user, so none reach the
+                // command callback.
                 if (VideoCutPointCollection is IList<VideoCutPositionRecord> listP &&
                     listP.Count == 0)
                 {
@@ -1023,7 +1027,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             }
             catch (Exception)
             {
-
+                MessageBox.Show("视频合并失败，请重试");
             }
         }
 
@@ -1146,7 +1150,6 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         /// <returns></returns>
         public bool VideoFinallyExport(string inputPath, List<VideoDeleteIntervalRecord> TotallyVideoRange, string outputPath)
         {
-            int exportCount = 0;
             try
             {
                 if (TotallyVideoRange.Count() > 1)
