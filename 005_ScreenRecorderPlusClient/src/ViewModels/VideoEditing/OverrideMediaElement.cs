@@ -68,6 +68,9 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             // While playing, the timer copies Position into CurrentTime about 33 times a second.
             timer.Interval = TimeSpan.FromMilliseconds(30);
             timer.Tick += Timer_Tick;
+            // Unloading stops the media (UnloadedBehavior below), so the timer stops with it and
+            // no longer keeps the element alive.
+            Unloaded += (s, e) => timer.Stop();
 
             ////此处将MediaElement的加载行为设置为Manual，卸载行为设置为Stop
             LoadedBehavior = MediaState.Manual;
