@@ -131,7 +131,7 @@ namespace ScreenRecorderPlus.Client.Views
         private void ChangeFolder(object sender, MouseButtonEventArgs e)
         {
             AnalysisServices.SendNewDataBuriedPoint("录屏-设置页面-选择存储位置", ViewSingletonProvider.GetInstance.GroupName);
-            var dialog = new System.Windows.Forms.FolderBrowserDialog();
+            using var dialog = new System.Windows.Forms.FolderBrowserDialog();
             // The dialog result is ignored. A cancel leaves SelectedPath empty, and the empty
             // check then keeps the current folder.
             dialog.ShowDialog();
@@ -514,19 +514,19 @@ namespace ScreenRecorderPlus.Client.Views
 
             // For a user without VIP, a value above the cap is replaced by the cap. For example,
             // typing 9 in group "a" becomes "2". Writing Text here raises this handler once more
-            // with the capped value.
-            if (!string.IsNullOrWhiteSpace(tbTimeLimit.Text) && Convert.ToInt32(tbTimeLimit.Text) > freeLimitMinutes && !EasyPayHelper.IsVip)
+            // with the capped value. Text that is not a number in int range is left to the try block.
+            if (!string.IsNullOrWhiteSpace(tbTimeLimit.Text) && int.TryParse(tbTimeLimit.Text, out int minutes) && minutes > freeLimitMinutes && !EasyPayHelper.IsVip)
                 tbTimeLimit.Text = freeLimitMinutes.ToString();
 
             try
             {
                 // Minutes are converted to milliseconds. For example, 3 becomes 3 * 60 * 1000 =
-                // 180000.
-                RecordingConfig.RecordMillisecondLimit = Convert.ToInt32(tbTimeLimit.Text) * 60 * 1000;
+                // 180000. A product past int range throws and is handled like a number too long.
+                RecordingConfig.RecordMillisecondLimit = checked(Convert.ToInt32(tbTimeLimit.Text) * 60 * 1000);
             }
             catch (Exception)
             {
-                // An empty or non-numeric box resets to "0", and the limit becomes 0. Setting the
+                // An empty, non-numeric or too large box resets to "0", and the limit becomes 0. Setting the
                 // text raises this handler again, and "0" then parses.
                 tbTimeLimit.Text = "0";
                 RecordingConfig.RecordMillisecondLimit = 0;
