@@ -238,11 +238,10 @@ namespace ScreenRecorderPlus.Client.Views.Tools
                 this.CurrentEllipse.Stroke = SelectedPenColor;
                 this.CurrentEllipse.StrokeThickness = PenStrokeThickness;
                 CurrentEllipse.Data = CurrentEllipseGeometry;
-                // The radius is the signed distance from the press point to the cursor.
+                // The radius is the signed distance from the press point to the cursor. The centre
+                // is in canvas coordinates, so the element itself stays at the canvas origin.
                 CurrentEllipseGeometry.RadiusX = Mouse.GetPosition(canvas).X - CurrentEllipseGeometry.Center.X;
                 CurrentEllipseGeometry.RadiusY = Mouse.GetPosition(canvas).Y - CurrentEllipseGeometry.Center.Y;
-                InkCanvas.SetLeft(CurrentEllipse, CurrentEllipseGeometry.Center.X);
-                InkCanvas.SetTop(CurrentEllipse, CurrentEllipseGeometry.Center.Y);
             }
             if (rbRectangle.IsChecked == true && Mouse.LeftButton == MouseButtonState.Pressed && IsMove)
             {
@@ -250,11 +249,10 @@ namespace ScreenRecorderPlus.Client.Views.Tools
                 this.CurrentRectangle.StrokeThickness = PenStrokeThickness;
                 CurrentRectangle.Data = CurrentRectangleGeometry;
                 // Rect built from two points works in any drag direction. For example, a press at
-                // (100,100) and a cursor at (40,60) gives X=40, Y=60, W=60, H=40.
+                // (100,100) and a cursor at (40,60) gives X=40, Y=60, W=60, H=40. The geometry is in
+                // canvas coordinates, so the element itself stays at the canvas origin.
                 Rect rect = new Rect(Point1_Rectangle, Mouse.GetPosition(canvas));
                 CurrentRectangleGeometry.Rect = rect;
-                InkCanvas.SetLeft(CurrentRectangle, CurrentRectangleGeometry.Rect.X);
-                InkCanvas.SetTop(CurrentRectangle, CurrentRectangleGeometry.Rect.Y);
             }
             if (rbLine.IsChecked == true && Mouse.LeftButton == MouseButtonState.Pressed && IsMove)
             {
@@ -284,22 +282,22 @@ namespace ScreenRecorderPlus.Client.Views.Tools
         {
             _editingOperationCount++;
 
-            if (rbEllipse.IsChecked == true)
+            if (rbEllipse.IsChecked == true && CurrentEllipse != null)
             {
                 CurrentEllipse.Uid = _editingOperationCount.ToString();
                 IsMove = false;
             }
-            if (rbRectangle.IsChecked == true)
+            if (rbRectangle.IsChecked == true && CurrentRectangle != null)
             {
                 CurrentRectangle.Uid = _editingOperationCount.ToString();
                 IsMove = false;
             }
-            if (rbLine.IsChecked == true)
+            if (rbLine.IsChecked == true && CurrentLine != null)
             {
                 CurrentLine.Uid = _editingOperationCount.ToString();
                 IsMove = false;
             }
-            if (rbSwitch.IsChecked == true)
+            if (rbSwitch.IsChecked == true && CurrentArrow != null)
             {
                 CurrentArrow.Uid = _editingOperationCount.ToString();
                 IsMove = false;
@@ -311,7 +309,8 @@ namespace ScreenRecorderPlus.Client.Views.Tools
         /// </summary>
         private void ClearCanvasChild()
         {
-            for (int i = 0; i < canvas.Children.Count; i++)
+            // Walks from the end, so removing a child does not skip the one after it.
+            for (int i = canvas.Children.Count - 1; i >= 0; i--)
             {
                 var child = canvas.Children[i];
                 if (child is TextBlock)
