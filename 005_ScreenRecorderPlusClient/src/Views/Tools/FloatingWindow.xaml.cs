@@ -63,7 +63,7 @@ namespace ScreenRecorderPlus.Client.Views.Tools
             //点击拖拽，消除鼠标移出窗口另起效果
             if (isMouseDown)
             {
-                // A drag ends with a leave event; swallow that one so the panel does not collapse
+                // A drag raises a leave event; swallow that one so the panel does not collapse
                 // or save mid-drag.
                 isMouseDown = false;
                 return;
@@ -229,7 +229,7 @@ namespace ScreenRecorderPlus.Client.Views.Tools
             try
             {
                 // Set before DragMove, which blocks until the button is released, so the leave
-                // event that follows the drag is ignored.
+                // event raised during the drag is ignored.
                 isMouseDown = true;
                 // DragMove throws if the left button is already up by the time it runs; the
                 // exception is swallowed so a quick click does nothing.
@@ -237,6 +237,9 @@ namespace ScreenRecorderPlus.Client.Views.Tools
             }
             catch (Exception)
             { }
+            // Cleared once the button is up, so after a click without a drag the next real leave
+            // still hides the controls and saves the position.
+            isMouseDown = false;
         }
 
         private void imgStop_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
