@@ -36,10 +36,10 @@ namespace ScreenRecorderPlus.Client.Views.Tools
             this.Width = ss.Width;
             this.Height = ss.Height;
 
-            // Keeps 10 px from the right and bottom: a 1920x1040 working area and a 320x240 frame
-            // give Left 1590, Top 790.
-            this.Left = thisScreen.WorkingArea.Width - this.Width - 10;
-            this.Top = thisScreen.WorkingArea.Height - this.Height - 10;
+            // Keeps 10 px from the right and bottom of the screen's working area: a 1920x1040 working
+            // area at the origin and a 320x240 frame give Left 1590, Top 790.
+            this.Left = thisScreen.WorkingArea.Right - this.Width - 10;
+            this.Top = thisScreen.WorkingArea.Bottom - this.Height - 10;
         }
 
         private void CamereFrameCallBack(System.Drawing.Bitmap obj)
