@@ -17,13 +17,16 @@ namespace ScreenRecorderPlus.Client.Views.Tools
             // of a 30 s recording gives 100.
             if (RecordingConfig.CurrentExtension == "gif")
             {
-                FFmpegUtil.Convert2GifProgress += (e) =>
+                Action<TimeSpan> onConvert2GifProgress = (e) =>
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         pb.Value = Math.Round(e.TotalSeconds / RecordingConfig.RecordTime.TotalSeconds * 200, 2);
                     }));
                 };
+                FFmpegUtil.Convert2GifProgress += onConvert2GifProgress;
+                // The events are static: each closed window stops listening, so it is not kept alive.
+                Closed += (s, a) => FFmpegUtil.Convert2GifProgress -= onConvert2GifProgress;
             }
             else
             {
@@ -34,16 +37,18 @@ namespace ScreenRecorderPlus.Client.Views.Tools
                 {
                     //第一帧处理进度(0-100)
                     pb.Maximum = 200;
-                    FFmpegUtil.InitResolutionProgress += (e) =>
+                    Action<TimeSpan> onInitResolutionProgress = (e) =>
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
                             pb.Value = Math.Round(e.TotalSeconds / RecordingConfig.RecordTime.TotalSeconds * 100, 2);
                         }));
                     };
+                    FFmpegUtil.InitResolutionProgress += onInitResolutionProgress;
+                    Closed += (s, a) => FFmpegUtil.InitResolutionProgress -= onInitResolutionProgress;
                 }
                 //合成mp4进度(0-100或者100-200)
-                FFmpegUtil.CompoundProgress += (e) =>
+                Action<TimeSpan> onCompoundProgress = (e) =>
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
@@ -52,6 +57,8 @@ namespace ScreenRecorderPlus.Client.Views.Tools
                         pb.Value = Math.Round((RecordingConfig.SelectedFPS > 30 ? 100 : 0) + e.TotalSeconds / RecordingConfig.RecordTime.TotalSeconds * 100, 2);
                     }));
                 };
+                FFmpegUtil.CompoundProgress += onCompoundProgress;
+                Closed += (s, a) => FFmpegUtil.CompoundProgress -= onCompoundProgress;
             }
         }
     }
