@@ -49,7 +49,7 @@ namespace ScreenRecorderPlus.Client.Views {
 
         private void ChangeFolder(object sender, MouseButtonEventArgs e) {
             AnalysisServices.SendNewDataBuriedPoint("录屏-设置页面-选择存储位置");
-            var dialog = new System.Windows.Forms.FolderBrowserDialog();
+            using var dialog = new System.Windows.Forms.FolderBrowserDialog();
             dialog.ShowDialog();
             if (string.IsNullOrWhiteSpace(dialog.SelectedPath)) {
                 return;
