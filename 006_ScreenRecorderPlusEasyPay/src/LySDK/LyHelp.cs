@@ -53,7 +53,7 @@ namespace ScreenRecorderPlus.EasyPay.LySDK
         [DllImport("LYSDK\\LYSDK2.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int LYSDK_LidLogin(IntPtr hwndParent = default);                             
                                                                                                           //登出接口，此方法是异步方法
-        [DllImport("LYSDK\\LYRelease64\\LYSDK2.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("LYSDK\\LYSDK2.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int LYSDK_LidLogout();                                                       //登出接口，此方法是异步方法
                                                                                                           //关闭接口
         [DllImport("LYSDK\\LYSDK2.dll", CallingConvention = CallingConvention.Cdecl)]
