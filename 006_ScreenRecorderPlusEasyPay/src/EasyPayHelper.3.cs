@@ -281,17 +281,28 @@ namespace ScreenRecorderPlus.EasyPay
                 myDictionary.Add("membId", leveID);
                 var json = JsonConvert.SerializeObject(myDictionary);
 
-                // The access token goes in the query string. PaymentConfig.NPUser must be set, or
-                // the task faults here.
-                var result = Utils.SendHttpRequest(PaymentConfig.LenovoIntermodalToken_URL + "?Authorization=" + PaymentConfig.NPUser.accessToken, json, "application/json");
+                // The access token goes in the query string; it is empty while no TorlaVex user is
+                // loaded (the first Lenovo sign-in).
+                var result = Utils.SendHttpRequest(PaymentConfig.LenovoIntermodalToken_URL + "?Authorization=" + PaymentConfig.NPUser?.accessToken, json, "application/json");
                 try
                 {
-                    // Success depends only on whether the response deserializes, and any exception
-                    // counts as failure.
+                    // Success needs an answer that says succ and a TorlaVex sign-in of the Lenovo
+                    // account; any other answer or exception counts as failure.
                     var resultToken = JsonHelper.DeserializeObject<Models.LvoViewModel.BaseResponse<Models.LvoViewModel.LenovoIntermodalTokenResponse>>(result);
-                    await GetLeveModeUserInfo(leveID, PaymentConfig.PACKAGE_NAME, false);
-                    SendCompletPoint?.Invoke("登录链路", "结束", "手动", "成功", "", true);
-                    return true;
+                    if (resultToken != null && resultToken.succ && await GetLeveModeUserInfo(leveID, PaymentConfig.PACKAGE_NAME, false))
+                    {
+                        // The avatar of the signed-in account; a failed download does not undo the sign-in.
+                        try
+                        {
+                            Download.Downlaod(loginInfo.Data.Member.Picture, Utils.GetTempPath("Head", ".jpg"));
+                        }
+                        catch (Exception ex)
+                        {
+                        }
+                        SendCompletPoint?.Invoke("登录链路", "结束", "手动", "成功", "", true);
+                        return true;
+                    }
+                    SendCompletPoint?.Invoke("登录链路", "结束", "手动", "失败", "令牌中转接口返回为空:" + result, true);
                 }
                 catch (Exception ex)
                 {
@@ -300,7 +311,6 @@ namespace ScreenRecorderPlus.EasyPay
                 #endregion
 
                 // This is reached only after a failed exchange, and it ends the TorlaVex session.
-                Download.Downlaod(loginInfo.Data.Member.Picture, Utils.GetTempPath("Head", ".jpg"));
                 PaymentConfig.NPUser = null;
                 return false;
             });
