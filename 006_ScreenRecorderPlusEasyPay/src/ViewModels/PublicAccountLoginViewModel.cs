@@ -62,7 +62,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
             set
             {
                 loginStatus = value;
-                RaisePropertyChanged("LoginStatus");
+                RaisePropertyChanged("UserLoginStatus");
                 RaisePropertyChanged("IsShowUserInfo");
             }
         }
@@ -366,7 +366,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
 
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        // IsEfficient stops the image from being created again on later refreshes.
+                        // IsEfficient stops the image from being created again for the same ticket;
+                        // it is cleared when the ticket expires, so a new ticket gets its own image.
                         if (!this.IsEfficient)
                         {
                             this.QRCode = new BitmapImage(new Uri(LoginUrl));
@@ -392,6 +393,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                         if (DateTime.Now - dateTime > TimeSpan.FromMinutes(2.5))
                         {
                             TradeHelper.ChangeTicketSceneStr();
+                            this.IsEfficient = false;
                             this.Refresh();
                             break;
                         }
