@@ -45,18 +45,18 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                 PermanentItem.IsUninstallWindow = true;
             }
             TorlaVexProductResponse response = Utils.GetSpecifyPrice();
-            if (response != null && response.data != null)
+            // Without a permanent item neither price is set: Window_Loaded closes the window.
+            if (PermanentItem != null && response != null && response.data != null && response.data.Count > 0)
             {
                 EasyPay.ViewModels.TorlaVex.TorlaVexVipProductItemViewModel temp = CopyProperties(permanentItem);
-                // First() throws if data is an empty list. The price then comes from the first
-                // returned product only.
+                // The price comes from the first returned product only.
                 double price = response.data.First().price;
                 temp.ThisProduct = response.data.First();
                 temp.Price = $"￥{price}";
-                permanentItem = temp;
-                PaymentPrice = permanentItem.ThisProduct.price.ToString();
+                PermanentItem = temp;
+                PaymentPrice = PermanentItem.ThisProduct.price.ToString();
             }
-            else
+            else if (PermanentItem != null)
             {
                 PaymentPrice = Utils.GetRetainPermanentItem(PermanentItem).ToString();
                 PermanentItem.ThisProduct.price = double.Parse(PaymentPrice);
@@ -97,6 +97,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                         // queueing this call and running it.
                         if (EasyPayHelper.IsVip)
                         {
+                            EasyPayHelper.PollingTimes = 10;
                             this.Close();
                         }
                     });
@@ -569,6 +570,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                         GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                         {
                             loadingGd.Visibility = Visibility.Hidden;
+                            MesgBox.ShowDialog("网络错误，请稍后再试", this);
                         });
                     }
                     finally
@@ -605,6 +607,8 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
             // tokenSource is null when polling never started, for example if the user never logged
             // in.
             tokenSource?.Cancel();
+            // The countdown stops with the window, so no tick touches or closes it once closed.
+            dispatcherTimer?.Stop();
         }
         public void ReciverTicketAction(string reciver)
         {
