@@ -165,7 +165,10 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                     }
                 }
             }
-            catch {; }
+            catch
+            {
+                MesgBox.ShowDialog("登陆失败请重试", this);
+            }
         }
 
 
@@ -190,8 +193,12 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                                 pararms.Add("code", value);
                                 pararms.Add("grant_type", "authorization_code");
                                 var wxLoginResp = JsonConvert.DeserializeObject<WXLoginResponse>(Utils.Get(PaymentConfig.WECHATLOGINURL, pararms));
-                                PaymentConfig.NPUser = new TorlaVexUser();
-                                PaymentConfig.NPUser.realUserId = wxLoginResp.openid;
+                                // An error answer (e.g. an expired code) has no openid: no user then.
+                                if (!string.IsNullOrEmpty(wxLoginResp.openid))
+                                {
+                                    PaymentConfig.NPUser = new TorlaVexUser();
+                                    PaymentConfig.NPUser.realUserId = wxLoginResp.openid;
+                                }
                             }
                         }
                     }
@@ -244,8 +251,12 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                 pararms.Add("code", WxCode);
                 pararms.Add("grant_type", "authorization_code");
                 var wxLoginResp = JsonConvert.DeserializeObject<WXLoginResponse>(Utils.Get(PaymentConfig.WECHATLOGINURL, pararms));
-                PaymentConfig.NPUser = new TorlaVexUser();
-                PaymentConfig.NPUser.realUserId = wxLoginResp.openid;
+                // An error answer (e.g. an expired code) has no openid: no user then.
+                if (!string.IsNullOrEmpty(wxLoginResp.openid))
+                {
+                    PaymentConfig.NPUser = new TorlaVexUser();
+                    PaymentConfig.NPUser.realUserId = wxLoginResp.openid;
+                }
             }
         }
 
@@ -289,6 +300,8 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                     }
                     catch (Exception)
                     {
+                        MesgBox.ShowDialog("登陆失败请重试", loginWindow);
+                        loginWindow.DialogResult = false;
                     }
                 };
                 webView2.NavigationStarting += delegate (object sender, CoreWebView2NavigationStartingEventArgs e)
@@ -437,7 +450,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                 EasyPayHelper.SendNewDataBuriedPoint?.Invoke("录屏-个人中心页面-支付宝");
                 ClickLoginAction(LoginType.Alipay);
                 GetRealUserID(LoginType.Alipay);
-                GetWxUserInfo(PaymentConfig.NPUser?.realUserId, PaymentConfig.PACKAGE_NAME);
+                GetAliUserInfo(PaymentConfig.NPUser?.realUserId, PaymentConfig.PACKAGE_NAME);
                 if (PaymentConfig.NPUser != null)
                 {
                     ShowToolip("登录成功");
