@@ -53,6 +53,13 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                         string result = Utils.Get(PaymentConfig.WECHATLOGINURL, formData);
 
                         WXLoginResponse response = JsonConvert.DeserializeObject<WXLoginResponse>(result);
+                        // An error answer (e.g. an expired or reused code) has no openid: the
+                        // login failed then.
+                        if (string.IsNullOrEmpty(response.openid))
+                        {
+                            this.DialogResult = false;
+                            return;
+                        }
                         PaymentConfig.NPUser = new TorlaVexUser();
                         PaymentConfig.NPUser.realUserId = response.openid;
 
