@@ -87,6 +87,9 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                 }
                 catch (Exception)
                 {
+                    // The account is not cancelled: the dialog stays open and says so.
+                    MesgBox.ShowDialog("网络错误，请稍后再试", this);
+                    return;
                 }
                 this.DialogResult = true;
                 this.Close();
@@ -110,7 +113,12 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
             accountCancellationParameters.head.packagename = accountCancellationParameters.packageName;
             accountCancellationParameters.head.versioncode = PaymentConfig.Lantanex_AUTH_PackageVersionCode;
             string param = Newtonsoft.Json.JsonConvert.SerializeObject(accountCancellationParameters);
-            Utils.SendHttpRequest(PaymentConfig.ACCOUNT_CANCELLATIONURL, param, "application/json");
+            var result = Newtonsoft.Json.JsonConvert.DeserializeObject<TorlaVexLoginInfo>(Utils.SendHttpRequest(PaymentConfig.ACCOUNT_CANCELLATIONURL, param, "application/json"));
+            // An error answer (e.g. an expired token) is a failed cancellation too.
+            if (result == null || !result.succ)
+            {
+                throw new Exception(result?.msg);
+            }
         }
     }
 }
