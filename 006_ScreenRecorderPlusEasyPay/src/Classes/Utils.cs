@@ -679,7 +679,7 @@ namespace ScreenRecorderPlus.EasyPay.Classes
             StringBuilder sb = new StringBuilder();
             byte[] byStr = System.Text.Encoding.UTF8.GetBytes(str); //默认是System.Text.Encoding.Default.GetBytes(str)  
             for (int i = 0; i < byStr.Length; i++)
-                sb.Append("%" + Convert.ToString(byStr[i], 16));
+                sb.Append("%" + byStr[i].ToString("x2"));
 
             return sb.ToString();
         }
@@ -853,6 +853,12 @@ namespace ScreenRecorderPlus.EasyPay.Classes
             {
                 string sErrorMessage = "";
 
+                // Without any response (a timeout, a failed name lookup, a refused connection)
+                // the network error itself goes on.
+                if (myException.Response == null)
+                {
+                    throw;
+                }
                 // For a non-success status the server's response body becomes the message of a
                 // plain Exception, and the status code is not passed on.
                 using (var response = myException.Response as HttpWebResponse)

@@ -65,11 +65,11 @@ namespace ScreenRecorderPlus.EasyPay.Classes.TorlaVex
         /// </summary>
         public int Compare(TorlaVexProductInfo x, TorlaVexProductInfo y)
         {
-            if (x.buyCount == 13)
+            if (x.buyCount == 13 && y.buyCount != 13)
             {
                 return 1;
             }
-            else if (y.buyCount == 13)
+            else if (y.buyCount == 13 && x.buyCount != 13)
             {
                 return -1;
             }
