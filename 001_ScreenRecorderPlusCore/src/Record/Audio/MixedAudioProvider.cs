@@ -69,9 +69,9 @@ namespace ScreenRecorderPlus.Core.Record.Audio
             {
                 //等待项收集完毕
             }
-            // Both tracks are mixed only when there are exactly two providers and both files
-            // exist; the source files are deleted after the mix is written.
-            if (_audioProviders.Length == 2 && File.Exists(speakerPath) && File.Exists(micPath))
+            // Both tracks are mixed whenever both files exist, so neither replaces the other; the
+            // source files are deleted after the mix is written.
+            if (File.Exists(speakerPath) && File.Exists(micPath))
             {
                 using (AudioFileReader audioFileReader1 = new AudioFileReader(speakerPath))
                 {
@@ -105,8 +105,8 @@ namespace ScreenRecorderPlus.Core.Record.Audio
                     WaveFileWriter.CreateWaveFile(targetPath, mixedProvider);
                 }
                 File.Delete(speakerPath);
-                // When the speaker file exists but no two-track mix was made, a microphone file
-                // left over is written to the same target path and replaces the speaker output.
+                // Both files present are mixed above, so no microphone file is met here and the
+                // speaker output is not replaced.
                 if (File.Exists(micPath))
                 {
                     MixSingleMic(micPath, targetPath);
