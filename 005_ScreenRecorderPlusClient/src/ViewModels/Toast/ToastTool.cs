@@ -56,9 +56,9 @@ namespace ScreenRecorderPlus.Client.ViewModels.Toast
         // 获取时间戳
         public static string GetTimeStamp()
         {
-            // Seconds since the Unix epoch, measured from the local clock and rounded to the
+            // Seconds since the Unix epoch, measured from the UTC clock and rounded to the
             // nearest second. For example, 100.6 elapsed seconds gives "101".
-            return Convert.ToInt64((DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
         }
 
         // 获取本机IP
