@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using ScreenRecorderPlus.Client.Classes;
 using ScreenRecorderPlus.Client.Classes.ABTest;
 using ScreenRecorderPlus.Client.Classes.ABTest.Price;
@@ -62,6 +66,53 @@ namespace ScreenRecorderPlus.Tests.ClientMain
             File.WriteAllText(GroupFile(ABTest.userShowTripFileName), other);
             new ABTest().ABRouleConfig();
             Assert.Equal(other, EasyPayHelper.AbRecordTrip);
+        }
+
+        [Fact]
+        public async Task ADownloadCutOffMidwayLeavesNoHandleOnTheConfigFile()
+        {
+            // A proxy that answers the config request with the start of a longer body, then hangs up.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var serve = Task.Run(() =>
+            {
+                using var client = listener.AcceptTcpClient();
+                var stream = client.GetStream();
+                var reader = new StreamReader(stream);
+                while (!string.IsNullOrEmpty(reader.ReadLine()))
+                {
+                }
+                stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: application/json\r\nContent-Length: 100000\r\n\r\n{\"abUserRole\":"));
+            });
+            try
+            {
+                VendorServerFixture.UseProxy(((IPEndPoint)listener.LocalEndpoint).Port);
+                new ABTest().ABRouleConfig();
+            }
+            finally
+            {
+                VendorServerFixture.UseProxy(server.Port);
+                listener.Stop();
+            }
+            await serve;
+            Assert.DoesNotContain(OpenFiles(), file => file.StartsWith(Path.GetFullPath(ABTest.locationPath)));
+        }
+
+        /// <summary>The files this process holds open, from /proc/self/fd.</summary>
+        private static List<string> OpenFiles()
+        {
+            var files = new List<string>();
+            foreach (var fd in new DirectoryInfo("/proc/self/fd").GetFiles())
+            {
+                try
+                {
+                    files.Add(fd.LinkTarget ?? "");
+                }
+                catch (IOException)
+                {
+                }
+            }
+            return files;
         }
 
         [Fact]

@@ -73,13 +73,15 @@ namespace ScreenRecorderPlus.Client.Classes.ABTest
         {
             try
             {
-                // The response is written straight to locationPath, and downLoadOver runs only
-                // after the whole body has been copied.
+                // The response is written to a temporary file that replaces locationPath once
+                // the whole body has been copied, and downLoadOver runs only then. The response
+                // and both streams are released when the read fails, so the fallback below reads
+                // the last saved file.
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 long totalBytes = response.ContentLength;
-                Stream st = response.GetResponseStream();
-                Stream so = new FileStream(locationPath, FileMode.Create);
+                using Stream st = response.GetResponseStream();
+                using Stream so = new FileStream(locationPath + ".tmp", FileMode.Create);
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[2048];
                 int osize = st.Read(by, 0, (int)by.Length);
@@ -91,6 +93,7 @@ namespace ScreenRecorderPlus.Client.Classes.ABTest
                 }
                 so.Close();
                 st.Close();
+                File.Move(locationPath + ".tmp", locationPath, true);
                 downLoadOver();
             }
             catch (Exception ex)

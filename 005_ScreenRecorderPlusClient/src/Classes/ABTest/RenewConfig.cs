@@ -27,10 +27,10 @@ namespace ScreenRecorderPlus.Client.Classes.ABTest
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 long totalBytes = response.ContentLength;
-                Stream st = response.GetResponseStream();
-                Stream so = new FileStream(locationPath, FileMode.Create);
+                using Stream st = response.GetResponseStream();
+                using Stream so = new FileStream(locationPath, FileMode.Create);
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[2048];
                 int osize = st.Read(by, 0, (int)by.Length);

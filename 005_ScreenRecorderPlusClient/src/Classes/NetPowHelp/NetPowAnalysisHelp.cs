@@ -323,13 +323,13 @@ namespace ScreenRecorderPlus.Client.Classes.NetPowHelp
             }
             try
             {
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 var result = new StreamReader(response.GetResponseStream(), System.Text.Encoding.GetEncoding("utf-8")).ReadToEnd();
                 return result;
             }
             catch (WebException e)
             {
-                var rsp = (HttpWebResponse)(e.Response);
+                using var rsp = (HttpWebResponse)(e.Response);
                 var result = new StreamReader(rsp.GetResponseStream(), System.Text.Encoding.GetEncoding("utf-8")).ReadToEnd();
                 return result;
             }
@@ -421,7 +421,7 @@ namespace ScreenRecorderPlus.Client.Classes.NetPowHelp
                 {
                     stream.Write(data, 0, data.Length);
                 }
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 var result
                     = new StreamReader(response.GetResponseStream(), System.Text.Encoding.GetEncoding("utf-8")).ReadToEnd();
                 System.Console.WriteLine(result);
