@@ -525,7 +525,7 @@ namespace ScreenRecorderPlus.Client.ViewModels
             {
                 // IsStartHotKey works as a busy flag: while it is true, the hotkey handler ignores
                 // start, stop, pause and resume. ShowCountdown clears it once the countdown has
-                // finished.
+                // finished; a start that is cancelled or fails before then clears it itself.
                 IsStartHotKey = true;
                 #region 录制开始前 判断是否超过2分钟 收到反馈超过2分钟不二次弹窗
                 //在录制开始前 判断上次录制视频是否超过两分钟 是否保留 如果弹窗超过两分钟且未升级 不开始录制执行保存
@@ -554,6 +554,7 @@ namespace ScreenRecorderPlus.Client.ViewModels
                                     {
                                     })))
                                 {
+                                    IsStartHotKey = false;
                                     return;
                                 }
                             }
@@ -570,6 +571,7 @@ namespace ScreenRecorderPlus.Client.ViewModels
                                 {
                                 })))
                             {
+                                IsStartHotKey = false;
                                 return;
                             }
                         }
@@ -641,6 +643,7 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 // created yet, DoStopRecord returns early, but its finally block still resets the
                 // UI.
                 System.Windows.MessageBox.Show(exception.ToString());
+                IsStartHotKey = false;
                 StopRecord();
             }
         }
@@ -1084,10 +1087,14 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 #endregion
                 // The timer is stopped, unhooked and disposed before the recorder's events are
                 // unhooked and the recorder is released. Afterwards GetRecorder is null, which
-                // marks the idle state for the hotkeys and for later DoStopRecord calls.
-                OneSecondFireTimer.Stop();
-                OneSecondFireTimer.Elapsed -= UpdateOneSecond;
-                OneSecondFireTimer.Dispose();
+                // marks the idle state for the hotkeys and for later DoStopRecord calls. A start
+                // that failed before the first timer was made leaves no timer to release.
+                if (OneSecondFireTimer != null)
+                {
+                    OneSecondFireTimer.Stop();
+                    OneSecondFireTimer.Elapsed -= UpdateOneSecond;
+                    OneSecondFireTimer.Dispose();
+                }
                 GetRecorder.AudioSoundWaveChanged -= GetRecorder_AudioSoundWaveChanged;
                 GetRecorder.MicSoundWaveChanged -= GetRecorder_MicSoundWaveChanged;
                 GetRecorder?.Dispose();
@@ -1097,13 +1104,16 @@ namespace ScreenRecorderPlus.Client.ViewModels
             {
                 try
                 {
-                    // Repeats the teardown after an error, only when a timer exists; errors here
-                    // are ignored.
+                    // Repeats the teardown after an error; the recorder is released even when
+                    // no timer was made. Errors here are ignored.
                     if (OneSecondFireTimer != null)
                     {
                         OneSecondFireTimer.Stop();
                         OneSecondFireTimer.Elapsed -= UpdateOneSecond;
                         OneSecondFireTimer.Dispose();
+                    }
+                    if (GetRecorder != null)
+                    {
                         GetRecorder.AudioSoundWaveChanged -= GetRecorder_AudioSoundWaveChanged;
                         GetRecorder.MicSoundWaveChanged -= GetRecorder_MicSoundWaveChanged;
                         GetRecorder?.Dispose();
@@ -1113,6 +1123,10 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 catch (Exception e)
                 {
                 }
+                // The error is shown once the recorder is released, and the hotkeys, which the
+                // dialogs above held off, are accepted again.
+                System.Windows.MessageBox.Show(exception.ToString());
+                IsStartHotKey = false;
             }
 
             finally
