@@ -57,6 +57,9 @@ namespace ScreenRecorderPlus.Client.ViewModels
         private string saveFolder;
         private string freeSpace;
         private string expectedTime;
+        // True from the start of DoStartRecord until it returns, while the status still reads
+        // Stopped.
+        private bool isStarting;
 
         public ObservableCollection<ItemViewModel> RecordModeList { get; set; }
 
@@ -336,6 +339,12 @@ namespace ScreenRecorderPlus.Client.ViewModels
         /// </summary>
         public void DoStartRecord(string source)
         {
+            // A start that arrives during the countdown or setup of another is ignored.
+            if (isStarting)
+            {
+                return;
+            }
+            isStarting = true;
             try
             {
                 requestId = Guid.NewGuid().ToString();
@@ -467,7 +476,7 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 GetRecorder = new Recorder(provider);
                 GetRecorder.StartRecording();
                 // The status is set last, so a hotkey that arrives during setup still sees
-                // Stopped.
+                // Stopped; isStarting keeps it from starting a second recorder.
                 RecordingConfig.RecordTimer.Start();
                 RecordingConfig.GetRecordStatus = RecordStatus.Recording;
             }
@@ -475,6 +484,10 @@ namespace ScreenRecorderPlus.Client.ViewModels
             {
                 MessageBox.Show(ex.ToString());
                 StopRecord();
+            }
+            finally
+            {
+                isStarting = false;
             }
 
         }
@@ -628,9 +641,11 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 ViewSingletonProvider.GetInstance.SourcePayment = "screenrecord";
 
                 // A second stop is a no-op. The finally block still runs, so the UI is reset
-                // either way.
+                // either way. A recorder made by a start that then failed is still released.
                 if (RecordingConfig.GetRecordStatus == RecordStatus.Stopped)
                 {
+                    GetRecorder?.Dispose();
+                    GetRecorder = null;
                     return;
                 }
                 NetPowAnalysisManager.ReportCompletionRate("stopRecording", requestId);
@@ -683,7 +698,7 @@ namespace ScreenRecorderPlus.Client.ViewModels
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.ToString());
             }
             finally
             {
@@ -845,7 +860,7 @@ namespace ScreenRecorderPlus.Client.ViewModels
 
         /// <summary>
         /// Modes 0 and 1 close the camera window and clear the camera checkbox. Mode 1 always opens
-        /// a new region picker.
+        /// a new region picker; modes 0 and 2 close it.
         /// </summary>
         private void DoRecordModeSelectionChanged()
         {
@@ -878,6 +893,9 @@ namespace ScreenRecorderPlus.Client.ViewModels
                         SelectedRecordMode = RecordModeList[0];
                         return;
                     }
+                    // Leaving region mode closes and clears the picker.
+                    ViewSingletonProvider.GetInstance.RegionPicker?.Close();
+                    ViewSingletonProvider.GetInstance.RegionPicker = null;
                     // If a camera window already exists, it is reused.
                     if (ViewSingletonProvider.GetInstance.CameraShow == null)
                     {
