@@ -686,6 +686,7 @@ namespace ScreenRecorderPlus.Client
             }
             catch (Exception ex)
             {
+                MesgBox.ShowDialog(ex.Message, this);
             }
             finally
             {

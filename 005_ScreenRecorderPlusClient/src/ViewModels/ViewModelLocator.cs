@@ -42,10 +42,10 @@ namespace ScreenRecorderPlus.Client.ViewModels
 
         public BuyOnceViewModel BuyOnceViewModel => ServiceLocator.Current.GetInstance<BuyOnceViewModel>();
         /// <summary>
-        /// A new key on every read makes the container build a fresh instance. The video list is
+        /// Every read builds a fresh instance that the container does not keep. The video list is
         /// therefore rebuilt from the current library each time.
         /// </summary>
-        public  RepairWindowViewModel RepairWindowViewModel => ServiceLocator.Current.GetInstance<RepairWindowViewModel>(Guid.NewGuid().ToString());
+        public  RepairWindowViewModel RepairWindowViewModel => SimpleIoc.Default.GetInstanceWithoutCaching<RepairWindowViewModel>();
 
         public VideoEditViewModel VideoEditViewModel => ServiceLocator.Current.GetInstance<VideoEditViewModel>();
         public OverrideMediaElement OverrideMediaElement => ServiceLocator.Current.GetInstance<OverrideMediaElement>();
