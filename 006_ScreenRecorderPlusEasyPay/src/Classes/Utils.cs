@@ -1055,9 +1055,9 @@ namespace ScreenRecorderPlus.EasyPay.Classes
         /// <returns></returns>
         public static string GetTimeStamp()
         {
-            // Whole seconds since the epoch. Convert.ToInt64 rounds half to even rather than
-            // truncating: 12.5 s gives 12 and 13.5 s gives 14.
-            long num = Convert.ToInt64((DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds);
+            // Whole seconds since the epoch, from the UTC clock. Convert.ToInt64 rounds half to
+            // even rather than truncating: 12.5 s gives 12 and 13.5 s gives 14.
+            long num = Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds);
             return num.ToString();
         }
 

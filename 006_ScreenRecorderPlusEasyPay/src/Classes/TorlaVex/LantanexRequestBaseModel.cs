@@ -41,9 +41,9 @@ namespace ScreenRecorderPlus.EasyPay.Classes.TorlaVex
 
         public string GetTimeStamp()
         {
-            // Whole seconds since the 1970 epoch. Convert.ToInt64 rounds the double to the nearest
-            // second rather than truncating it.
-            return Convert.ToInt64((DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            // Whole seconds since the 1970 epoch, from the UTC clock. Convert.ToInt64 rounds the
+            // double to the nearest second rather than truncating it.
+            return Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
         }
 
         public string GetNoncestr()
