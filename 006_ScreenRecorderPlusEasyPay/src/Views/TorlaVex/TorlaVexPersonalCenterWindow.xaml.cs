@@ -389,7 +389,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
 
             for (int i = 0; i < byteArr.Length; i++)
             {
-                sb.Append("%" + Convert.ToString(byteArr[i], 16));
+                sb.Append("%" + byteArr[i].ToString("x2"));
             }
 
             return (sb.ToString());
