@@ -4,7 +4,7 @@ namespace NetPowAnalysis
 {
     /// <summary>
     /// The pipe on which the TelnoBex service serves ITelnoBexServer and NetPowAnalysisManager calls it.
-    /// 003 compiles this same file, so both sides use one name. The setting TELNOBEX_PIPE (an environment
+    /// The TelnoBex project compiles this same file, so both sides use one name. The setting TELNOBEX_PIPE (an environment
     /// variable) overrides it, so a test can serve a pipe of its own.
     /// </summary>
     internal static class TelnoBexPipe
