@@ -21,9 +21,9 @@ namespace ScreenRecorderPlus.Core.Record.Audio
         /// </summary>
         public bool CaptureComplete { get; set; }
 
-        public MixedAudioProvider(params IAudioProvider[] AudioProviders)
+        public MixedAudioProvider(params IAudioProvider[] audioProviders)
         {
-            _audioProviders = AudioProviders;
+            _audioProviders = audioProviders;
         }
         public void Dispose()
         {
@@ -73,18 +73,18 @@ namespace ScreenRecorderPlus.Core.Record.Audio
             // source files are deleted after the mix is written.
             if (File.Exists(speakerPath) && File.Exists(micPath))
             {
-                using (AudioFileReader audioFileReader1 = new AudioFileReader(speakerPath))
+                using (AudioFileReader speakerReader = new AudioFileReader(speakerPath))
                 {
-                    using (AudioFileReader audioFileReader2 = new AudioFileReader(micPath))
+                    using (AudioFileReader micReader = new AudioFileReader(micPath))
                     {
-                        audioFileReader1.Volume = (float)(RecordingConfig.SpeakerVoice);
-                        audioFileReader2.Volume = (float)(RecordingConfig.MicphoneVoice);
+                        speakerReader.Volume = (float)RecordingConfig.SpeakerVoice;
+                        micReader.Volume = (float)RecordingConfig.MicphoneVoice;
                         // MixingWaveProvider32 needs 32-bit float inputs, which AudioFileReader
                         // supplies.
                         IWaveProvider mixedProvider = new MixingWaveProvider32(new List<IWaveProvider>()
                         {
-                            audioFileReader1.ToWaveProvider(),
-                            audioFileReader2.ToWaveProvider(),
+                            speakerReader.ToWaveProvider(),
+                            micReader.ToWaveProvider(),
                         }).ToSampleProvider().ToWaveProvider();
                         WaveFileWriter.CreateWaveFile(targetPath, mixedProvider);
                     }
@@ -94,13 +94,13 @@ namespace ScreenRecorderPlus.Core.Record.Audio
             }
             else if (File.Exists(speakerPath))
             {
-                using (AudioFileReader audioFileReader1 = new AudioFileReader(speakerPath))
+                using (AudioFileReader speakerReader = new AudioFileReader(speakerPath))
                 {
                     // Played alone, the speaker track is raised to three times the set volume.
-                    audioFileReader1.Volume = (float)RecordingConfig.SpeakerVoice * 3;
+                    speakerReader.Volume = (float)RecordingConfig.SpeakerVoice * 3;
                     IWaveProvider mixedProvider = new MixingWaveProvider32(new List<IWaveProvider>()
                         {
-                            audioFileReader1.ToWaveProvider(),
+                            speakerReader.ToWaveProvider(),
                         }).ToSampleProvider().ToWaveProvider();
                     WaveFileWriter.CreateWaveFile(targetPath, mixedProvider);
                 }
@@ -119,12 +119,12 @@ namespace ScreenRecorderPlus.Core.Record.Audio
         }
         private void MixSingleMic(string micPath, string targetPath)
         {
-            using (AudioFileReader audioFileReader1 = new AudioFileReader(micPath))
+            using (AudioFileReader micReader = new AudioFileReader(micPath))
             {
-                audioFileReader1.Volume = (float)RecordingConfig.MicphoneVoice;
+                micReader.Volume = (float)RecordingConfig.MicphoneVoice;
                 IWaveProvider mixedProvider = new MixingWaveProvider32(new List<IWaveProvider>()
                     {
-                        audioFileReader1.ToWaveProvider(),
+                        micReader.ToWaveProvider(),
                     }).ToSampleProvider().ToWaveProvider();
                 WaveFileWriter.CreateWaveFile(targetPath, mixedProvider);
             }
