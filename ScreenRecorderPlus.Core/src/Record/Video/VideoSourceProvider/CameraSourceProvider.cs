@@ -29,7 +29,7 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
         /// 视频写入器
         /// </summary>
         public VideoFileWriter VideoWriter { get; set; }
-        private static readonly object obj = new object();
+        private static readonly object writerLock = new object();
         public Action<Bitmap> CamereFrameCallBack { get; set; }
         /// <summary>
         /// 构造函数
@@ -102,7 +102,7 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
             RecordingConfig.ParseSpan = TimeSpan.Zero;
             RecordingConfig.BeginTime = DateTime.Now;
             VideoWriter = new VideoFileWriter();
-            lock (obj)
+            lock (writerLock)
             {
                 VideoWriter.Open(
                 Path.Combine(RecordingConfig.CurrentSavePath, RecordingConfig.CurrentFileName + "Screen.mp4"),
@@ -159,10 +159,9 @@ namespace ScreenRecorderPlus.Core.Record.Video.VideoSourceProvider
             // The target box is 20% of the screen's working area; e.g. 1920x1040 gives 384x208.
             double width = (thisScreen.WorkingArea.Width) * 0.2;
             double height = (thisScreen.WorkingArea.Height) * 0.2;
-            double cutWidth = width;
             // The side closer to the camera's frame size is kept and the other is scaled to the
             // camera's aspect ratio; e.g. a 640x480 camera and a 384x208 box give 384x288.
-            if (Math.Abs(cutWidth - (VideoSource as VideoCaptureDevice).VideoResolution.FrameSize.Width) <= Math.Abs(height - (VideoSource as VideoCaptureDevice).VideoResolution.FrameSize.Height))
+            if (Math.Abs(width - (VideoSource as VideoCaptureDevice).VideoResolution.FrameSize.Width) <= Math.Abs(height - (VideoSource as VideoCaptureDevice).VideoResolution.FrameSize.Height))
             {
                 height = (VideoSource as VideoCaptureDevice).VideoResolution.FrameSize.Height * width / (VideoSource as VideoCaptureDevice).VideoResolution.FrameSize.Width;
             }
