@@ -4,7 +4,7 @@ namespace ScreenRecorderPlus.Core.MediaProvider.Audio
     /// Each captured chunk arrives as an array of byte buffers together with its timing value, so
     /// handlers must accept several buffers per event.
     /// </summary>
-    public delegate void CaptureData(byte[][] i, int timeSpan);
+    public delegate void CaptureData(byte[][] buffers, int timeSpan);
     public interface IAudioProvider
     {
         void StartCapture();

@@ -5,7 +5,7 @@ namespace ScreenRecorderPlus.Core.MediaProvider.Video
     /// <summary>
     /// Each screen image arrives together with its timing value.
     /// </summary>
-    public delegate void CaptureScreen(Image i, int timeSpan);
+    public delegate void CaptureScreen(Image image, int timeSpan);
     public interface IVideoProvider
     {
         void StartCapture();
