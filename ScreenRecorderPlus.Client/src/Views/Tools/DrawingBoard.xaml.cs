@@ -150,7 +150,7 @@ namespace ScreenRecorderPlus.Client.Views.Tools
                 canvas.Children.Add(CurrentRectangle);
                 IsMove = true;
             }
-            if (rbSwitch.IsChecked == true)
+            if (rbArrow.IsChecked == true)
             {
                 CurrentArrow = new Arrow();
                 CurrentArrow.Stroke = SelectedPenColor;
@@ -262,7 +262,7 @@ namespace ScreenRecorderPlus.Client.Views.Tools
                 CurrentLine.X2 = point2.X;
                 CurrentLine.Y2 = point2.Y;
             }
-            if (rbSwitch.IsChecked == true && Mouse.LeftButton == MouseButtonState.Pressed && IsMove)
+            if (rbArrow.IsChecked == true && Mouse.LeftButton == MouseButtonState.Pressed && IsMove)
             {
                 CurrentArrow.StrokeThickness = PenStrokeThickness;
                 CurrentArrow.HeadHeight = 15;
@@ -297,7 +297,7 @@ namespace ScreenRecorderPlus.Client.Views.Tools
                 CurrentLine.Uid = _editingOperationCount.ToString();
                 IsMove = false;
             }
-            if (rbSwitch.IsChecked == true && CurrentArrow != null)
+            if (rbArrow.IsChecked == true && CurrentArrow != null)
             {
                 CurrentArrow.Uid = _editingOperationCount.ToString();
                 IsMove = false;
@@ -407,7 +407,7 @@ namespace ScreenRecorderPlus.Client.Views.Tools
             bdPenSetting.Visibility = Visibility.Visible;
         }
 
-        private void SwitchChecked(object sender, RoutedEventArgs e)
+        private void ArrowChecked(object sender, RoutedEventArgs e)
         {
             this.canvas.Cursor = Cursors.Cross;
             this.canvas.EditingMode = InkCanvasEditingMode.None;
