@@ -247,7 +247,6 @@ namespace ScreenRecorderPlus.Client
 
         private void ReportPurchase(int category, int amount, string unit, string channel, string orderNo, bool suc, bool isOnceBuy)
         {
-            int req = category;
             // A missing order number is replaced with a 32-character GUID ("N" format), so every
             // purchase report carries an id.
             if (orderNo == null)
@@ -260,7 +259,7 @@ namespace ScreenRecorderPlus.Client
                 ViewSingletonProvider.GetInstance.SourcePayment = "directpurchase";
             }
 
-            NetPowAnalysisManager.ReportPurchase((NetPowAnalysis.MsgModels.PurchaseCategory)req, amount, unit, channel, orderNo, suc, ViewSingletonProvider.GetInstance.SourcePayment);
+            NetPowAnalysisManager.ReportPurchase((NetPowAnalysis.MsgModels.PurchaseCategory)category, amount, unit, channel, orderNo, suc, ViewSingletonProvider.GetInstance.SourcePayment);
             this.SendNewDataBuriedPoint("录屏-Vip页面-购买成功");
 
             // With AB group "b", ScreenPlusB360 skips the SEM purchase conversion. ReportSemBD

@@ -33,12 +33,12 @@ namespace ScreenRecorderPlus.Client.Classes.ABTest
                 using Stream so = new FileStream(locationPath, FileMode.Create);
                 long totalDownloadedByte = 0;
                 byte[] by = new byte[2048];
-                int osize = st.Read(by, 0, (int)by.Length);
+                int osize = st.Read(by, 0, by.Length);
                 while (osize > 0)
                 {
                     totalDownloadedByte = osize + totalDownloadedByte;
                     so.Write(by, 0, osize);
-                    osize = st.Read(by, 0, (int)by.Length);
+                    osize = st.Read(by, 0, by.Length);
                 }
                 so.Close();
                 st.Close();
