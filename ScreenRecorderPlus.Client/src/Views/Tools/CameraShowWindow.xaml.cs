@@ -28,13 +28,13 @@ namespace ScreenRecorderPlus.Client.Views.Tools
             this.CameraSource.CamereFrameCallBack += this.CamereFrameCallBack;
 
             //获取视频流大小
-            System.Drawing.Size ss = this.CameraSource.GetCametaSize(thisScreen);
-            this.imgCamera.Width = ss.Width;
-            this.imgCamera.Height = ss.Height;
+            System.Drawing.Size cameraSize = this.CameraSource.GetCametaSize(thisScreen);
+            this.imgCamera.Width = cameraSize.Width;
+            this.imgCamera.Height = cameraSize.Height;
 
             //defines the position
-            this.Width = ss.Width;
-            this.Height = ss.Height;
+            this.Width = cameraSize.Width;
+            this.Height = cameraSize.Height;
 
             // Keeps 10 px from the right and bottom of the screen's working area: a 1920x1040 working
             // area at the origin and a 320x240 frame give Left 1590, Top 790.
