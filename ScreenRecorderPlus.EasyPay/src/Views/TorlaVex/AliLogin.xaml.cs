@@ -50,7 +50,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                     {
                         var userId = subTemp[1];
 
-                        Utils.InternetSetOption(IntPtr.Zero, 42, IntPtr.Zero, 0);
+                        Utils.InternetSetOption(IntPtr.Zero, Utils.INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
 
                         if (!string.IsNullOrEmpty(userId))
                         {

@@ -215,7 +215,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                             {
                                 string value = key_value[1];
                                 //清除cookie
-                                Utils.InternetSetOption(IntPtr.Zero, 42, IntPtr.Zero, 0);
+                                Utils.InternetSetOption(IntPtr.Zero, Utils.INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
                                 if (!string.IsNullOrEmpty(value))
                                 {
                                     PaymentConfig.NPUser = new TorlaVexUser();
@@ -329,7 +329,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                         this.redirectUlr = e.Uri;
                         if (!loginWindow.DialogResult.HasValue)
                         {
-                            InternetSetOption(IntPtr.Zero, 42, IntPtr.Zero, 0);
+                            InternetSetOption(IntPtr.Zero, Utils.INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
                             loginWindow.DialogResult = true;
                         }
                     }
@@ -356,7 +356,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
                 bool result = IsAlipayCallbackHost(url) && url.AbsolutePath == "/";
                 if (result)
                 {
-                    InternetSetOption(IntPtr.Zero, 42, IntPtr.Zero, 0);
+                    InternetSetOption(IntPtr.Zero, Utils.INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
                 }
                 return result;
             }
