@@ -324,12 +324,12 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
                             // This writes 68 back into the shared PriceResult.data entry, so later
                             // readers of that product see 68 whatever the server returned.
                             torlaVexProduct.price = 68;  // 直接写死了
-                            var lltwpPrice = torlaVexProduct.price;
+                            var lifetimePrice = torlaVexProduct.price;
                             purchaseItem = new PurchaseItem
                             {
-                                Price = "¥" + lltwpPrice.ToString(),
-                                DisplayPrice = "¥" + lltwpPrice.ToString(),
-                                RealPrice =lltwpPrice.ToString(),
+                                Price = "¥" + lifetimePrice.ToString(),
+                                DisplayPrice = "¥" + lifetimePrice.ToString(),
+                                RealPrice =lifetimePrice.ToString(),
                                 Name = "永久",
                                 StoreID = torlaVexProduct.functionId,
                                 VIPType = torlaVexProduct.buyCount,
@@ -344,29 +344,29 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels
 
                 if (purchaseItem != null)
                 {
-                    double junmoDouble = 0.0;
-                    double diaoliDouble = 0.0;
+                    double discount = 0.0;
+                    double originalPrice = 0.0;
                     // "¥" is stripped before parsing. If either value fails to parse, the
                     // breakdown properties keep their old values and RealPrice keeps the value set
                     // in the initializer.
-                    var junmoRes = double.TryParse(purchaseItem.DisCoupn.Replace("¥", ""), out junmoDouble);      //立减
-                    var diaoliRes = junmoRes && double.TryParse(purchaseItem.OriginalPrice.Replace("¥", ""), out diaoliDouble);     //原价
-                    if (junmoRes && diaoliRes)
+                    var discountParsed = double.TryParse(purchaseItem.DisCoupn.Replace("¥", ""), out discount);      //立减
+                    var originalPriceParsed = discountParsed && double.TryParse(purchaseItem.OriginalPrice.Replace("¥", ""), out originalPrice);     //原价
+                    if (discountParsed && originalPriceParsed)
                     {
                         var isNewVip = EasyPayHelper.ABEvritraNewVip == "b";
 
                         //混排
-                        this.LimitCoupon = junmoDouble;
+                        this.LimitCoupon = discount;
                         // Worked numbers: group "b" gives 68 - 20 - 20 = 28, and the other group
                         // gives 198 - 100 - 30 = 68. These match the RealPrice and price set
                         // above.
                         this.AnotherCoupon = isNewVip ? 20 : 30;
-                        purchaseItem.RealPrice = string.Format("{0}",(diaoliDouble - this.LimitCoupon - this.AnotherCoupon));
+                        purchaseItem.RealPrice = string.Format("{0}",(originalPrice - this.LimitCoupon - this.AnotherCoupon));
 
                         // The view appends LastPrice after the trailing "¥", for example
                         // "198-100-30 = ¥" followed by 68.
-                        this.ExpressionFront = $"{diaoliDouble}-{LimitCoupon}-{this.AnotherCoupon} = ¥";
-                        this.LastPrice = diaoliDouble- this.LimitCoupon - this.AnotherCoupon;
+                        this.ExpressionFront = $"{originalPrice}-{LimitCoupon}-{this.AnotherCoupon} = ¥";
+                        this.LastPrice = originalPrice- this.LimitCoupon - this.AnotherCoupon;
                         this.ExpressionDesc = isNewVip ? "畅享三月" : "永不过期";
                         this.VipTitle = "订阅"+(isNewVip ? "季度" : "永久")+"VIP解锁全部功能";
                     }
