@@ -130,7 +130,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
             }
         }
         /// <summary>
-        /// Copied once at construction. TimeOnClick and DoLoaded read EasyPayHelper.Double12EndTime
+        /// Copied once at construction. TimeOnTick and DoLoaded read EasyPayHelper.Double12EndTime
         /// directly, so they see later changes that this property does not.
         /// </summary>
         private DateTime double12EndTime = EasyPayHelper.Double12EndTime;
@@ -848,7 +848,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                                     // priority. The null check keeps a repeated call from stacking
                                     // a second timer. The values below are unpadded until the
                                     // first tick pads them.
-                                    dispatcherTimer = new System.Windows.Threading.DispatcherTimer(new TimeSpan(0, 0, 0, 0, 100), System.Windows.Threading.DispatcherPriority.Render, TimeOnClick, ThisWindow.Dispatcher);
+                                    dispatcherTimer = new System.Windows.Threading.DispatcherTimer(new TimeSpan(0, 0, 0, 0, 100), System.Windows.Threading.DispatcherPriority.Render, TimeOnTick, ThisWindow.Dispatcher);
                                     dispatcherTimer.Start();
                                     Day = PaymentConfig.TimeRemaining.Days.ToString();
                                     Hour = PaymentConfig.TimeRemaining.Hours.ToString();
@@ -873,7 +873,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
         /// SetConfigTimeSpan. Day is padded with spaces, the rest with zeros: 2 d 4 h 7 min 9 s 45
         /// ms shows " 2", "04", "07", "09", "045".
         /// </summary>
-        private void TimeOnClick(object sender, EventArgs e)
+        private void TimeOnTick(object sender, EventArgs e)
         {
             if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
             {
@@ -894,7 +894,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
             if (PaymentConfig.TimeRemaining < TimeSpan.Zero)
             {
                 dispatcherTimer.Stop();
-                dispatcherTimer.Tick -= TimeOnClick;
+                dispatcherTimer.Tick -= TimeOnTick;
                 ThisWindow.Close();
                 EasyPayHelper.ChangeTimeSpan();
 
