@@ -939,7 +939,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                 // can create a fresh OnTick timer. Without IsAgain the page is reloaded instead.
                 if (EasyPayHelper.ActiveModel.IsAgain)
                 {
-                    Application.Current.Dispatcher.Invoke((Action)(()  =>
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
                         EasyPayHelper.ChangeTimeSpan();
                         dispatcherTimer = null;
@@ -947,7 +947,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                         ActiveTitle = "年中特惠";
                         RaisePropertyChanged("ActiveTitle");
                         RaisePropertyChanged("UserDisCountsTrip");
-                    }));
+                    });
                 }
                 else
                 {
