@@ -186,9 +186,9 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
         }
         public void PickupCoupons()
         {
-            // The receive state is read before role "b" saves the ticket, so bl reflects the state
+            // The receive state is read before role "b" saves the ticket, so wasReceived reflects the state
             // before this click.
-            bool bl = CouponsConfig.IsReceiveDisCounts();
+            bool wasReceived = CouponsConfig.IsReceiveDisCounts();
             //A，B端混合路由专用，B端只有12双旦和90%的优惠了，所以自动领取优惠卷。其他端还是依据正常活动
             if ("b".Equals(EasyPayHelper.UsetRole))
             {
@@ -198,7 +198,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
             RaisePropertyChanged("IsDisCountBPlane");
             // The message and tip refresh only when no coupon had been received before this click.
             // The message carries "0" under the token "ReciverTicket".
-            if (!bl)
+            if (!wasReceived)
             {
                 Messenger.Default.Send("0", "ReciverTicket");
                 RaisePropertyChanged(()=> UserDisCountsTrip);
