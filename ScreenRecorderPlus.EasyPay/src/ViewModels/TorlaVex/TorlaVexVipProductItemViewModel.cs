@@ -329,8 +329,8 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
                 {
                     // The original price is the shown price plus 200. For example, "￥99" gives
                     // 原价￥299.
-                    double Jprice = double.Parse(priceStr) + 200;
-                    Price_average = $"原价￥{Jprice}   ";
+                    double originalPrice = double.Parse(priceStr) + 200;
+                    Price_average = $"原价￥{originalPrice}   ";
                 }
              }
             
