@@ -48,7 +48,7 @@ namespace ScreenRecorderPlus.EasyPay.Classes
         /// </summary>
         public static long GetInstallTime()
         {
-            return (long)(new DateTimeOffset(GetInstallDateTime())).ToUnixTimeMilliseconds();
+            return new DateTimeOffset(GetInstallDateTime()).ToUnixTimeMilliseconds();
         }
         /// <summary>
         /// 获取应用更新时间 ， 判断依据是创建时间，与修改时间，
@@ -60,7 +60,7 @@ namespace ScreenRecorderPlus.EasyPay.Classes
         /// <returns></returns>
         public static long GetUpdateTime()
         {
-            return (long)(new DateTimeOffset(GetUpdateDateTime())).ToUnixTimeMilliseconds();
+            return new DateTimeOffset(GetUpdateDateTime()).ToUnixTimeMilliseconds();
         }
         /// <summary>
         /// 获取应用安装时间
@@ -182,10 +182,9 @@ namespace ScreenRecorderPlus.EasyPay.Classes
         /// </summary>
         public static Bitmap Code(string msg, int version, int pixel)
         {
-            QRCodeGenerator g = new QRCodeGenerator();
-            QRCode values = new QRCode(g.CreateQrCode(msg, ECCLevel.M, true, true, EciMode.Utf8, version));
-            Bitmap image = values.GetGraphic(pixel, Color.Black, Color.White, null, 32, 2, true);
-            return image;
+            QRCodeGenerator generator = new QRCodeGenerator();
+            QRCode qrCode = new QRCode(generator.CreateQrCode(msg, ECCLevel.M, true, true, EciMode.Utf8, version));
+            return qrCode.GetGraphic(pixel, Color.Black, Color.White, null, 32, 2, true);
         }
 
         /// <summary>
@@ -193,10 +192,9 @@ namespace ScreenRecorderPlus.EasyPay.Classes
         /// </summary>
         public static Bitmap CodeHeight(string msg)
         {
-            QRCodeGenerator g = new QRCodeGenerator();
-            QRCode values = new QRCode(g.CreateQrCode(msg, ECCLevel.Q, false, false, EciMode.Default, -1));
-            Bitmap image = values.GetGraphic(10);
-            return image;
+            QRCodeGenerator generator = new QRCodeGenerator();
+            QRCode qrCode = new QRCode(generator.CreateQrCode(msg, ECCLevel.Q, false, false, EciMode.Default, -1));
+            return qrCode.GetGraphic(10);
         }
 
         /// <summary>
@@ -204,10 +202,9 @@ namespace ScreenRecorderPlus.EasyPay.Classes
         /// </summary>
         public static Bitmap LenveoCode(string msg, int pixel)
         {
-            QRCodeGenerator g = new QRCodeGenerator();
-            QRCode values = new QRCode(g.CreateQrCode(msg, ECCLevel.Q, false, false, EciMode.Default, -1));
-            Bitmap image = values.GetGraphic(20);
-            return image;
+            QRCodeGenerator generator = new QRCodeGenerator();
+            QRCode qrCode = new QRCode(generator.CreateQrCode(msg, ECCLevel.Q, false, false, EciMode.Default, -1));
+            return qrCode.GetGraphic(20);
         }
 
         /// <summary>
