@@ -160,10 +160,10 @@ namespace ScreenRecorderPlus.EasyPay
                                         BaseModel baseParams = new BaseModel();
 
                                         // 将模型转换为SortedDictionary参数
-                                        var obj = JsonConvert.SerializeObject(baseParams);
+                                        var baseParamsJson = JsonConvert.SerializeObject(baseParams);
                                         // The model is round-tripped into a SortedDictionary so
                                         // the signature sees the parameters ordered by key.
-                                        SortedDictionary<string, string> parameters = JsonConvert.DeserializeObject<SortedDictionary<string, string>>(obj);
+                                        SortedDictionary<string, string> parameters = JsonConvert.DeserializeObject<SortedDictionary<string, string>>(baseParamsJson);
                                         // 生成签名
                                         string sign = SignGenereate.CreateRequestMySign(parameters);
 

@@ -90,9 +90,6 @@ namespace ScreenRecorderPlus.EasyPay
         /// <returns></returns>
         public static async Task<TorlaVexUser> LoginByWechatOAAsync(String ticketInfo)
         {
-            TorlaVexUser torlaVexUser = new TorlaVexUser();
-
-
             string userid = await ScreenRecorderPlus.EasyPay.Tool.TradeHelper.LoginByWechatPublishAccountAsync(ticketInfo);
             if (!string.IsNullOrWhiteSpace(userid))
             {

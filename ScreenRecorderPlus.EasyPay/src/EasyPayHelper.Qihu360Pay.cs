@@ -122,17 +122,17 @@ namespace ScreenRecorderPlus.EasyPay
             if (PaymentConfig.ServicesPlatform == PayServicesPlatform.QihuIntermodal)
             {
 
-                bool b = Sdk360PayHelper.Init(new Sdk360Env()
+                bool initialized = Sdk360PayHelper.Init(new Sdk360Env()
                 {
                     AppId = "YOUR_APP_ID", // 你的application_id，注意要和sdk.json中相同；
                     Qid = 0, // 360应用市场ID必传，注意要和sdk.json中相同；
                 });
                 // An init failure is sent as a custom data event before false is returned.
-                if (!b)
+                if (!initialized)
                 {
                     SendCustomDataDelegate?.Invoke("360SDK初始化失败", "失败");
                 }
-                return b;
+                return initialized;
             }
             else
                 return true;

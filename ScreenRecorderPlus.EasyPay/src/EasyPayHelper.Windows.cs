@@ -191,7 +191,7 @@ namespace ScreenRecorderPlus.EasyPay
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Tencent
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Qihu360
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.ScreenPlus
-                    || PaymentConfig.ServicesPlatform == default(PayServicesPlatform))
+                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.Onlinedown)
                 {
                     TorlaVexVIPWindow vipWindow = new TorlaVexVIPWindow();
                     vipWindow.DataContext = new TorlaVexVIPWindowViewModel(vipWindow);
