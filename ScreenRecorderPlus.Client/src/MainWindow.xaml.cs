@@ -53,7 +53,7 @@ namespace ScreenRecorderPlus.Client
             EasyPayHelper.ReportPurchase += this.ReportPurchase;
             EasyPayHelper.SendBDSemDelegate += this.ReportSemBD;
             EasyPayHelper.SendSuccessPurchase += this.SendSuccessPurchaseCompletPoint;
-            EasyPayHelper.ShowVideoLarybly = App.Locator.MainWindowViewModel.ShowWindowBottom;
+            EasyPayHelper.ShowVideoLibrary = App.Locator.MainWindowViewModel.ShowWindowBottom;
             EasyPayHelper.ContactUs = () => this.btnCustomerHelper_Click(this, null);
             this.Loaded += this.MainWindow_Loaded;
             // DoLogin is started without being awaited. Its code up to the first incomplete await

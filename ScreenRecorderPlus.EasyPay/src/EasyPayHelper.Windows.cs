@@ -176,7 +176,7 @@ namespace ScreenRecorderPlus.EasyPay
             {
                 if (PaymentConfig.ServicesPlatform == PayServicesPlatform.QihuIntermodal)
                 {
-                    ShowVideoLarybly?.Invoke();
+                    ShowVideoLibrary?.Invoke();
                     HandyControl.Controls.Dialog.Show<QHVipPurchaseBView>("MainWindow")
                         .Initialize<QHVipPurchaseBViewModel>(x => x.Source = "直接购买")
                         .GetResultAsync<bool>();
@@ -200,7 +200,7 @@ namespace ScreenRecorderPlus.EasyPay
                     vipWindow.ShowDialog();
                     return;
                 }
-                ShowVideoLarybly?.Invoke();
+                ShowVideoLibrary?.Invoke();
                 HandyControl.Controls.Dialog.Show<VipPurchaseBView>("MainWindow")
                     .Initialize<VipPurchaseBViewModel>(x => x.Source = "直接购买")
                     .GetResultAsync<bool>();

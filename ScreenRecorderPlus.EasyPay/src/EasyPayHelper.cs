@@ -51,7 +51,7 @@ namespace ScreenRecorderPlus.EasyPay
 		public static Action<bool> SixOneEightActionDelegate { get; set; }
 		public static bool IsCanShowAction { get; set; }
 		public static ProductInfoRenew OnceRenow { get; set; }
-		public static Action ShowVideoLarybly { get; set; }
+		public static Action ShowVideoLibrary { get; set; }
 
 		public static string UsetRole
 		{
