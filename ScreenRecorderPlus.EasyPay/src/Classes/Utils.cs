@@ -711,10 +711,10 @@ namespace ScreenRecorderPlus.EasyPay.Classes
             feedBackDic.Add("product_type", "Windows");
             // The response must be a flat JSON object of string values. Returns "code", or null
             // when it is absent. Network errors propagate from this overload.
-            Dictionary<string, string> versionDic = JsonConvert.DeserializeObject<Dictionary<string, string>>(SendHttpRequest("https://feedback.example/Statistics_branch/transit/addData", JsonConvert.SerializeObject(feedBackDic), "application/json"));
-            if (versionDic.ContainsKey("code"))
+            Dictionary<string, string> responseDic = JsonConvert.DeserializeObject<Dictionary<string, string>>(SendHttpRequest("https://feedback.example/Statistics_branch/transit/addData", JsonConvert.SerializeObject(feedBackDic), "application/json"));
+            if (responseDic.ContainsKey("code"))
             {
-                return versionDic["code"];
+                return responseDic["code"];
             }
             else
             {
@@ -736,12 +736,12 @@ namespace ScreenRecorderPlus.EasyPay.Classes
                 System.Management.SelectQuery selectQuery = new System.Management.SelectQuery("select * from Win32_ComputerSystemProduct");
                 using (System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(selectQuery))
                 {                //获取设备标识    
-                    foreach (System.Management.ManagementObject disk in searcher.Get())
+                    foreach (System.Management.ManagementObject product in searcher.Get())
                     {
                         // using disposes the object even though break leaves the loop.
-                        using (disk)
+                        using (product)
                         {
-                            deviceId = disk["UUID"].ToString();
+                            deviceId = product["UUID"].ToString();
                             break;
                         }
                     }
