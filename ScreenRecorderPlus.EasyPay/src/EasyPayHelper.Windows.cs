@@ -176,7 +176,7 @@ namespace ScreenRecorderPlus.EasyPay
             {
                 if (PaymentConfig.ServicesPlatform == PayServicesPlatform.QihuIntermodal)
                 {
-                    ShowVideoLarybly?.Invoke();
+                    ShowVideoLibrary?.Invoke();
                     HandyControl.Controls.Dialog.Show<QHVipPurchaseBView>("MainWindow")
                         .Initialize<QHVipPurchaseBViewModel>(x => x.Source = "直接购买")
                         .GetResultAsync<bool>();
@@ -191,7 +191,7 @@ namespace ScreenRecorderPlus.EasyPay
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Tencent
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.Qihu360
                     || PaymentConfig.ServicesPlatform == PayServicesPlatform.ScreenPlus
-                    || PaymentConfig.ServicesPlatform == default(PayServicesPlatform))
+                    || PaymentConfig.ServicesPlatform == PayServicesPlatform.Onlinedown)
                 {
                     TorlaVexVIPWindow vipWindow = new TorlaVexVIPWindow();
                     vipWindow.DataContext = new TorlaVexVIPWindowViewModel(vipWindow);
@@ -200,7 +200,7 @@ namespace ScreenRecorderPlus.EasyPay
                     vipWindow.ShowDialog();
                     return;
                 }
-                ShowVideoLarybly?.Invoke();
+                ShowVideoLibrary?.Invoke();
                 HandyControl.Controls.Dialog.Show<VipPurchaseBView>("MainWindow")
                     .Initialize<VipPurchaseBViewModel>(x => x.Source = "直接购买")
                     .GetResultAsync<bool>();
