@@ -350,9 +350,9 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 PathUtils.DeletAllDeletTempVideo();
             }
         }
-        private void Listener_HotkeyReceived(int obj)
+        private void Listener_HotkeyReceived(int hotkeyId)
         {
-            if (obj == SettingConfigSingletonProvider.GetInstance.StartStopHotKey.Id)
+            if (hotkeyId == SettingConfigSingletonProvider.GetInstance.StartStopHotKey.Id)
             {
                 // A null recorder means idle, so the same hotkey either starts or stops recording.
                 if (GetRecorder == null)//未开始
@@ -389,11 +389,11 @@ namespace ScreenRecorderPlus.Client.ViewModels
                     }
                 }
             }
-            if (obj == SettingConfigSingletonProvider.GetInstance.ScreenshotsHotKey.Id)
+            if (hotkeyId == SettingConfigSingletonProvider.GetInstance.ScreenshotsHotKey.Id)
             {
                 ScreenRecorderPlus.Core.Utils.Utils.DoScreenShots(null);
             }
-            if (obj == SettingConfigSingletonProvider.GetInstance.PauseResumeHotKey.Id && GetRecorder != null)
+            if (hotkeyId == SettingConfigSingletonProvider.GetInstance.PauseResumeHotKey.Id && GetRecorder != null)
             {
                 if (GetRecorder.Status == RecordStatus.Paused)//已经暂停
                 {
@@ -740,22 +740,22 @@ namespace ScreenRecorderPlus.Client.ViewModels
             }
         }
 
-        private void GetRecorder_MicSoundWaveChanged(float obj)
+        private void GetRecorder_MicSoundWaveChanged(float waveValue)
         {
                 // Dispatcher.Invoke waits for the UI thread, so the recorder's callback is blocked
                 // until the value is set.
                 App.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    MicWaveValue = obj;
+                    MicWaveValue = waveValue;
                 }));
         }
 
-        private void GetRecorder_AudioSoundWaveChanged(float obj)
+        private void GetRecorder_AudioSoundWaveChanged(float waveValue)
         {
             
                 App.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    AudioWaveValue = obj;
+                    AudioWaveValue = waveValue;
                 }));
         }
 
