@@ -603,8 +603,8 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 requestId = Guid.NewGuid().ToString();
                 SettingConfigSingletonProvider.GetInstance.IsFirst = false;
                 SettingConfigSingletonProvider.GetInstance.SaveConfig();
-                var Parameters1 = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("startRecording", requestId) };
-                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", Parameters1);
+                var startParameters = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("startRecording", requestId) };
+                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", startParameters);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint("录屏-开始录制",ViewSingletonProvider.GetInstance.GroupName);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint($"录屏-{source}-开始录制",ViewSingletonProvider.GetInstance.GroupName);
                 // The main window is minimized before the countdown and before capture starts.
@@ -866,8 +866,8 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 // queue a second stop while this one runs.
                 OneSecondFireTimer?.Stop();
 
-                var Parameters1 = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("stopRecording", requestId) };
-                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", Parameters1);
+                var stopParameters = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("stopRecording", requestId) };
+                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", stopParameters);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint("录屏-结束录制",ViewSingletonProvider.GetInstance.GroupName);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint($"录屏-{source}-结束录制",ViewSingletonProvider.GetInstance.GroupName);
                 ViewSingletonProvider.GetInstance.Main.Show();
@@ -907,8 +907,8 @@ namespace ScreenRecorderPlus.Client.ViewModels
                     }
                 }
 
-                var Parameters2 = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("completeRecord", requestId) };
-                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", Parameters2);
+                var completeParameters = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("completeRecord", requestId) };
+                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", completeParameters);
 
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint("录屏-录制完成",ViewSingletonProvider.GetInstance.GroupName);
                 SendVedioInfoDataBuriedPoint();
