@@ -83,11 +83,11 @@ namespace ScreenRecorderPlus.Client.ViewModels
         {
             if (SelectedVedio != null)
             {
-                var brokenVedio = SelectedVedio.ThisFile.FullName;
+                var validVedio = SelectedVedio.ThisFile.FullName;
 
                 // The path from RepairVideoPath is the file that gets repaired and searched for
                 // afterwards. The selected recording serves as the reference.
-                RunRepairProgram(FileItemViewModel.RepairVideoPath, brokenVedio);
+                RunRepairProgram(FileItemViewModel.RepairVideoPath, validVedio);
         }
           
         }
