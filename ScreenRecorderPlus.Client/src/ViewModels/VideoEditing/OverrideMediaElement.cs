@@ -32,7 +32,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         /// The callback runs only when the value changes. Until VideoSpeedRatio is set to something
         /// other than 0, the element keeps its own SpeedRatio.
         /// </summary>
-        public static readonly DependencyProperty SpeedRatioProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty VideoSpeedRatioProperty = DependencyProperty.Register(
             "VideoSpeedRatio", typeof(double), typeof(OverrideMediaElement), new PropertyMetadata(default(double), (d, e) => ((MediaElement)d).SpeedRatio = (double)e.NewValue));
 
         public static readonly DependencyProperty TotalTimeProperty = DependencyProperty.Register(
@@ -135,8 +135,8 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         ////播发速度
         public double VideoSpeedRatio
         {
-            get => (double)GetValue(SpeedRatioProperty);
-            set => SetValue(SpeedRatioProperty, value);
+            get => (double)GetValue(VideoSpeedRatioProperty);
+            set => SetValue(VideoSpeedRatioProperty, value);
         }
         //// 视频的总时长
         public TimeSpan TotalTime

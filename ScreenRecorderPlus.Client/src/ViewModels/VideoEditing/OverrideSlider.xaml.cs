@@ -118,16 +118,16 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
 
         /// <summary>
         /// The registered name must stay equal to the CLR property VideoDeleteAreaCollection for
-        /// bindings to find it; the field name differs.
+        /// bindings to find it.
         /// </summary>
-        public static readonly DependencyProperty VideoDeletePointCollectionProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty VideoDeleteAreaCollectionProperty = DependencyProperty.Register(
              "VideoDeleteAreaCollection",
              typeof(IEnumerable<VideoDeleteIntervalRecord>),
              typeof(OverrideSlider),
              new PropertyMetadata(null)
         );
 
-        public static readonly DependencyProperty VideoHighlightPointCollectionProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty VideoHighlightAreaCollectionProperty = DependencyProperty.Register(
              "VideoHighlightAreaCollection",
              typeof(IEnumerable<VideoRemainIntervalRecord>),
              typeof(OverrideSlider),
@@ -780,15 +780,15 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         }
         public IEnumerable<VideoDeleteIntervalRecord> VideoDeleteAreaCollection
         {
-            get { return (IEnumerable<VideoDeleteIntervalRecord>)GetValue(VideoDeletePointCollectionProperty); }
+            get { return (IEnumerable<VideoDeleteIntervalRecord>)GetValue(VideoDeleteAreaCollectionProperty); }
 
-            set { SetValue(VideoDeletePointCollectionProperty, value); }
+            set { SetValue(VideoDeleteAreaCollectionProperty, value); }
         }
         public IEnumerable<VideoRemainIntervalRecord> VideoHighlightAreaCollection
         {
-            get { return (IEnumerable<VideoRemainIntervalRecord>)GetValue(VideoHighlightPointCollectionProperty); }
+            get { return (IEnumerable<VideoRemainIntervalRecord>)GetValue(VideoHighlightAreaCollectionProperty); }
 
-            set { SetValue(VideoHighlightPointCollectionProperty, value); }
+            set { SetValue(VideoHighlightAreaCollectionProperty, value); }
         }
 
 
