@@ -147,7 +147,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) =>
                 {
-                    if ((d as OverrideSlider) is OverrideSlider slider)
+                    if (d is OverrideSlider slider)
                     {
                         try
                         {
@@ -179,7 +179,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) =>
                 {
-                    if ((d as OverrideSlider) is OverrideSlider slider)
+                    if (d is OverrideSlider slider)
                     {
                         try
                         {
@@ -210,7 +210,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) =>
                 {
-                    if ((d as OverrideSlider) is OverrideSlider slider)
+                    if (d is OverrideSlider slider)
                     {
 
                         try
@@ -242,7 +242,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) =>
                 {
-                    if ((d as OverrideSlider) is OverrideSlider slider)
+                    if (d is OverrideSlider slider)
                     {
 
                         try
@@ -273,7 +273,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) =>
                 {
-                    if ((d as OverrideSlider) is OverrideSlider slider)
+                    if (d is OverrideSlider slider)
                     {
 
                         try
@@ -305,7 +305,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                 (d, e) =>
                 {
-                    if ((d as OverrideSlider) is OverrideSlider slider)
+                    if (d is OverrideSlider slider)
                     {
 
                         try
@@ -334,7 +334,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         {
             // A press whose source is a Border is left alone entirely: no capture, no setter
             // update and no base handling.
-            if ((e.OriginalSource as Border) is Border) { return; }
+            if (e.OriginalSource is Border) { return; }
 
             // Arms the counter read by VideoSliderSetter_ValueChanged; the value set two lines
             // below is the first change it sees. OnPreviewMouseUp sets it back to 0, so no
@@ -362,7 +362,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
         {
             // A release whose source is a Border returns before capture is released and before the
             // value is committed.
-            if ((e.OriginalSource as Border) is Border) { return; }
+            if (e.OriginalSource is Border) { return; }
             UpdataValueTime = 0;
             ReleaseMouseCapture();
             HideVideoSliderSetter();
@@ -424,7 +424,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
             // left of the control while captured) leaves the value unchanged. Values past the end
             // rely on the Slider clamping to Maximum.
             var offset = point.X / ActualWidth;
-            double roundedNumber = (double)point.X / this.ActualWidth * (Maximum - Minimum);
+            double roundedNumber = point.X / this.ActualWidth * (Maximum - Minimum);
             if (offset < 0)
             {
                 return;
@@ -996,7 +996,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.VideoEditing
                                 },
                             };
 
-                        UpdateExportVideoList(TotallyVideoRange, (IList<VideoDeleteIntervalRecord>)SortedVideoDeleteRange);
+                        UpdateExportVideoList(TotallyVideoRange, SortedVideoDeleteRange);
                         bool exportRes = VideoExportProcess(TotallyVideoRange);
                         ServiceLocator.Current.GetInstance<VideoEditViewModel>()
                             .IsShowVideoEditView = exportRes;
