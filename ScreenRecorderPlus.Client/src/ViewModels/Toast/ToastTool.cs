@@ -46,11 +46,11 @@ namespace ScreenRecorderPlus.Client.ViewModels.Toast
         // 获取开通vip方法描述
         public static string GetDescription(PayServicesPlatform dsp)
         {
-            string text = dsp.ToString();
+            string name = dsp.ToString();
             // dsp must be a named enum member, since an undefined or combined value has no
             // matching field. A member without a Description falls back to its name.
-            object[] customAttributes = dsp.GetType().GetField(text).GetCustomAttributes(typeof(DescriptionAttribute), inherit: false);
-            return (customAttributes.Length != 0) ? ((DescriptionAttribute)customAttributes[0]).Description : text;
+            object[] customAttributes = dsp.GetType().GetField(name).GetCustomAttributes(typeof(DescriptionAttribute), inherit: false);
+            return (customAttributes.Length != 0) ? ((DescriptionAttribute)customAttributes[0]).Description : name;
         }
 
         // 获取时间戳
