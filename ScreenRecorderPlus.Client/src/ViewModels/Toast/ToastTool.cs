@@ -39,8 +39,7 @@ namespace ScreenRecorderPlus.Client.ViewModels.Toast
         {
             // If the file is missing, GetCreationTime returns the earliest file-time value instead
             // of throwing.
-            DateTime installDateTime = System.IO.File.GetCreationTime(PaymentConfig.newConfigPath);
-            return installDateTime;
+            return System.IO.File.GetCreationTime(PaymentConfig.newConfigPath);
         }
 
         // 获取开通vip方法描述
