@@ -350,9 +350,9 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 PathUtils.DeletAllDeletTempVideo();
             }
         }
-        private void Listener_HotkeyReceived(int obj)
+        private void Listener_HotkeyReceived(int hotkeyId)
         {
-            if (obj == SettingConfigSingletonProvider.GetInstance.StartStopHotKey.Id)
+            if (hotkeyId == SettingConfigSingletonProvider.GetInstance.StartStopHotKey.Id)
             {
                 // A null recorder means idle, so the same hotkey either starts or stops recording.
                 if (GetRecorder == null)//未开始
@@ -389,11 +389,11 @@ namespace ScreenRecorderPlus.Client.ViewModels
                     }
                 }
             }
-            if (obj == SettingConfigSingletonProvider.GetInstance.ScreenshotsHotKey.Id)
+            if (hotkeyId == SettingConfigSingletonProvider.GetInstance.ScreenshotsHotKey.Id)
             {
                 ScreenRecorderPlus.Core.Utils.Utils.DoScreenShots(null);
             }
-            if (obj == SettingConfigSingletonProvider.GetInstance.PauseResumeHotKey.Id && GetRecorder != null)
+            if (hotkeyId == SettingConfigSingletonProvider.GetInstance.PauseResumeHotKey.Id && GetRecorder != null)
             {
                 if (GetRecorder.Status == RecordStatus.Paused)//已经暂停
                 {
@@ -603,8 +603,8 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 requestId = Guid.NewGuid().ToString();
                 SettingConfigSingletonProvider.GetInstance.IsFirst = false;
                 SettingConfigSingletonProvider.GetInstance.SaveConfig();
-                var Parameters1 = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("startRecording", requestId) };
-                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", Parameters1);
+                var startParameters = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("startRecording", requestId) };
+                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", startParameters);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint("录屏-开始录制",ViewSingletonProvider.GetInstance.GroupName);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint($"录屏-{source}-开始录制",ViewSingletonProvider.GetInstance.GroupName);
                 // The main window is minimized before the countdown and before capture starts.
@@ -740,22 +740,22 @@ namespace ScreenRecorderPlus.Client.ViewModels
             }
         }
 
-        private void GetRecorder_MicSoundWaveChanged(float obj)
+        private void GetRecorder_MicSoundWaveChanged(float waveValue)
         {
                 // Dispatcher.Invoke waits for the UI thread, so the recorder's callback is blocked
                 // until the value is set.
                 App.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    MicWaveValue = obj;
+                    MicWaveValue = waveValue;
                 }));
         }
 
-        private void GetRecorder_AudioSoundWaveChanged(float obj)
+        private void GetRecorder_AudioSoundWaveChanged(float waveValue)
         {
             
                 App.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    AudioWaveValue = obj;
+                    AudioWaveValue = waveValue;
                 }));
         }
 
@@ -866,8 +866,8 @@ namespace ScreenRecorderPlus.Client.ViewModels
                 // queue a second stop while this one runs.
                 OneSecondFireTimer?.Stop();
 
-                var Parameters1 = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("stopRecording", requestId) };
-                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", Parameters1);
+                var stopParameters = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("stopRecording", requestId) };
+                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", stopParameters);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint("录屏-结束录制",ViewSingletonProvider.GetInstance.GroupName);
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint($"录屏-{source}-结束录制",ViewSingletonProvider.GetInstance.GroupName);
                 ViewSingletonProvider.GetInstance.Main.Show();
@@ -907,8 +907,8 @@ namespace ScreenRecorderPlus.Client.ViewModels
                     }
                 }
 
-                var Parameters2 = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("completeRecord", requestId) };
-                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", Parameters2);
+                var completeParameters = new List<KeyValuePair<string, object>>() { new KeyValuePair<string, object>("completeRecord", requestId) };
+                NetPowAnalysisManager.ReportCustomEvent("event_screenreocrd", completeParameters);
 
                 GoogleAnalysis.Shared.AnalysisServices.SendNewDataBuriedPoint("录屏-录制完成",ViewSingletonProvider.GetInstance.GroupName);
                 SendVedioInfoDataBuriedPoint();
