@@ -75,8 +75,8 @@ namespace ScreenRecorderPlus.EasyPay
                 // The signature covers only noncestr, timestamp and KEY, so those two fields must
                 // be set before this line and other fields are not part of it.
                 getWechatPayQRInfo.sign = Utils.GetSign(getWechatPayQRInfo.noncestr, getWechatPayQRInfo.timestamp, PaymentConfig.KEY);
-                string value = JsonConvert.SerializeObject(getWechatPayQRInfo);
-                Bitmap value2;
+                string requestJson = JsonConvert.SerializeObject(getWechatPayQRInfo);
+                Bitmap qrBitmap;
                 // Subjects containing "单次" get a "functions" array of one entry describing the
                 // function bought, so the typed request is flattened to a map and the body is
                 // serialized again.
@@ -87,25 +87,25 @@ namespace ScreenRecorderPlus.EasyPay
                     dictionary.Add("purchasingType", "times");
                     dictionary.Add("buyCount", SelectedProduct.ThisProduct.buyCount.ToString());
                     dictionary.Add("price", SelectedProduct.ThisProduct.price.ToString());
-                    Dictionary<string, string>[] value3 = new Dictionary<string, string>[1] { dictionary };
+                    Dictionary<string, string>[] functions = new Dictionary<string, string>[1] { dictionary };
                     // ObjectToMap must run after sign is set so the map carries it. A null map
                     // makes the Add below throw, which the outer catch turns into the fallback
                     // code.
-                    Dictionary<string, object> dictionary2 = ObjectToMap(getWechatPayQRInfo);
+                    Dictionary<string, object> requestMap = ObjectToMap(getWechatPayQRInfo);
                     if (getWechatPayQRInfo == null)
                     {
                         return BitmapToBitmapImage(TransCode("https://www.vendor.example/cn/", 5, 10));
                     }
-                    dictionary2.Add("functions", value3);
-                    value = JsonConvert.SerializeObject(dictionary2);
+                    requestMap.Add("functions", functions);
+                    requestJson = JsonConvert.SerializeObject(requestMap);
                 }
-                WechatPayQRInfo wechatPayQRInfo = JsonConvert.DeserializeObject<WechatPayQRInfo>(Utils.SendHttpRequest(PaymentConfig.WECHATQRURL, value, "application/json"));
-                value2 = Utils.Code(wechatPayQRInfo.data.code_url, 5, 10);
+                WechatPayQRInfo wechatPayQRInfo = JsonConvert.DeserializeObject<WechatPayQRInfo>(Utils.SendHttpRequest(PaymentConfig.WECHATQRURL, requestJson, "application/json"));
+                qrBitmap = Utils.Code(wechatPayQRInfo.data.code_url, 5, 10);
                 // OrderNumber and the recorded order both take the backend's trade id. If the
                 // request or parse fails, neither is written and the fallback code is shown.
                 PaymentConfig.OrderNumber = wechatPayQRInfo.data.outTradeId;
                 AddOrder(wechatPayQRInfo.data.outTradeId);
-                return Utils.BitmapToBitmapImage(value2);
+                return Utils.BitmapToBitmapImage(qrBitmap);
             }
             catch (Exception)
             {
@@ -147,8 +147,8 @@ namespace ScreenRecorderPlus.EasyPay
                 getALiPayQRInfo.head.packagename = PaymentConfig.PACKAGE_NAME;
                 getALiPayQRInfo.head.versioncode = PaymentConfig.Lantanex_AUTH_PackageVersionCode;
                 getALiPayQRInfo.sign = Utils.GetSign(getALiPayQRInfo.noncestr, getALiPayQRInfo.timestamp, PaymentConfig.KEY);
-                string value = JsonConvert.SerializeObject(getALiPayQRInfo);
-                Bitmap value2;
+                string requestJson = JsonConvert.SerializeObject(getALiPayQRInfo);
+                Bitmap qrBitmap;
                 if (SelectedProduct.ThisProduct.subject.Contains("单次"))
                 {
                     Dictionary<string, string> dictionary = new Dictionary<string, string>();
@@ -156,21 +156,21 @@ namespace ScreenRecorderPlus.EasyPay
                     dictionary.Add("purchasingType", "times");
                     dictionary.Add("buyCount", SelectedProduct.ThisProduct.buyCount.ToString());
                     dictionary.Add("price", SelectedProduct.ThisProduct.price.ToString());
-                    Dictionary<string, string>[] value3 = new Dictionary<string, string>[1] { dictionary };
-                    Dictionary<string, object> dictionary2 = ObjectToMap(getALiPayQRInfo);
+                    Dictionary<string, string>[] functions = new Dictionary<string, string>[1] { dictionary };
+                    Dictionary<string, object> requestMap = ObjectToMap(getALiPayQRInfo);
                     if (getALiPayQRInfo == null)
                     {
                         return BitmapToBitmapImage(TransCode("https://www.vendor.example/cn/", 5, 10));
                     }
-                    dictionary2.Add("functions", value3);
-                    value = JsonConvert.SerializeObject(dictionary2);
+                    requestMap.Add("functions", functions);
+                    requestJson = JsonConvert.SerializeObject(requestMap);
                 }
-                ALiPayQRInfo aLiPayQRInfo = JsonConvert.DeserializeObject<ALiPayQRInfo>(Utils.SendHttpRequest(PaymentConfig.ALIPAYQRURL, value, "application/json"));
-                value2 = Utils.Code(aLiPayQRInfo.data.qr_code, 5, 10);
-                SelectedProduct.AliQRSource = Utils.BitmapToBitmapImage(value2);
+                ALiPayQRInfo aLiPayQRInfo = JsonConvert.DeserializeObject<ALiPayQRInfo>(Utils.SendHttpRequest(PaymentConfig.ALIPAYQRURL, requestJson, "application/json"));
+                qrBitmap = Utils.Code(aLiPayQRInfo.data.qr_code, 5, 10);
+                SelectedProduct.AliQRSource = Utils.BitmapToBitmapImage(qrBitmap);
                 PaymentConfig.OrderNumber = aLiPayQRInfo.data.out_trade_no;
                 AddOrder(aLiPayQRInfo.data.out_trade_no);
-                return Utils.BitmapToBitmapImage(value2);
+                return Utils.BitmapToBitmapImage(qrBitmap);
             }
             catch (Exception)
             {
@@ -219,10 +219,10 @@ namespace ScreenRecorderPlus.EasyPay
                 getALiPayQRSignInfo.subMerchantName = SelectedProduct.ThisProduct.productInfoRenew.subMerchantName;
                 getALiPayQRSignInfo.subMerchantServiceName = SelectedProduct.ThisProduct.productInfoRenew.subMerchantServiceName;
                 getALiPayQRSignInfo.subMerchantServiceDescription = SelectedProduct.ThisProduct.productInfoRenew.subMerchantServiceDescription;
-                string value = JsonConvert.SerializeObject(getALiPayQRSignInfo);
+                string requestJson = JsonConvert.SerializeObject(getALiPayQRSignInfo);
                 string aLiPaySignQRURL = PaymentConfig.ALIPAYSIGNURL;
-                Utils.SendHttpRequest(aLiPaySignQRURL, value, "application/json");
-                ALiPaySignQRInfo aLiPaySignQRInfo = JsonConvert.DeserializeObject<ALiPaySignQRInfo>(Utils.SendHttpRequest(aLiPaySignQRURL, value, "application/json"));
+                Utils.SendHttpRequest(aLiPaySignQRURL, requestJson, "application/json");
+                ALiPaySignQRInfo aLiPaySignQRInfo = JsonConvert.DeserializeObject<ALiPaySignQRInfo>(Utils.SendHttpRequest(aLiPaySignQRURL, requestJson, "application/json"));
                 // The backend returns the code as Base64 image data rather than a URL to encode,
                 // and the same image is put on both QR sources.
                 BitmapImage bitmapImage = Utils.ConvertBase64ToImage(aLiPaySignQRInfo.data.signOrQrCode);
