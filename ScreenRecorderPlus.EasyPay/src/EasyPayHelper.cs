@@ -110,7 +110,7 @@ namespace ScreenRecorderPlus.EasyPay
 			set { randomActiveRole = value; }
 		}
 
-        public static string Rouble12ActiveRole
+        public static string Double12ActiveRole
         {
             get { return double12ActiveRole; }
             set { double12ActiveRole = value; }

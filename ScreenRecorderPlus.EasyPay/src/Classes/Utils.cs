@@ -400,7 +400,7 @@ namespace ScreenRecorderPlus.EasyPay.Classes
                             PaymentConfig.TimeRemaining = EasyPayHelper.SetLevenoUniConfigTimeSpan(EasyPayHelper.Double12EndTime);
                             if (PaymentConfig.TimeRemaining > TimeSpan.FromSeconds(0))
                             {
-                                if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                                if ("a".Equals(EasyPayHelper.Double12ActiveRole))
                                 {
                                     value.functionIds = new string[] { "0384", "0385", "0386" };
                                 }

@@ -88,7 +88,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
             {
                 userDisCountsTrip = string.Format("「共优惠{0},", 210);
                 //双旦活动按钮置空
-                if ("a".Equals(EasyPayHelper.Rouble12ActiveRole) && PaymentConfig.TimeRemaining > new TimeSpan(0))
+                if ("a".Equals(EasyPayHelper.Double12ActiveRole) && PaymentConfig.TimeRemaining > new TimeSpan(0))
                 {
                     userDisCountsTrip = "";
                 }

@@ -223,7 +223,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
             ShowDirLine = "None";
             if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal)
             {
-                if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                if ("a".Equals(EasyPayHelper.Double12ActiveRole))
                 {
                     // This writes the shared PaymentConfig.TimeRemaining. The buyCount 13 branch
                     // below and RetentionViewModel read it afterwards, so this refresh must come
@@ -278,7 +278,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
                 Price_average = $"仅需{avarage}元/月";
                 // For LenovoIntermodal role "a", the per-month text is replaced by a fixed
                 // original price shown struck through.
-                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Double12ActiveRole))
                 {
                     Price_average = $"原价￥{45}   ";
                     ShowDirLine = "Strikethrough";
@@ -300,7 +300,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
                 avarage = ((double)intAvage * 1.0) / 10;
                 Price_average = $"仅需{avarage}元/月";
                 // As in the three-month case, a fixed original price replaces the per-month text.
-                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Double12ActiveRole))
                 {
                     Price_average = $"原价￥{98}   ";
                     ShowDirLine = "Strikethrough";
@@ -320,7 +320,7 @@ namespace ScreenRecorderPlus.EasyPay.ViewModels.TorlaVex
                 // stripped first.
                 ShowDirLine = "Strikethrough";
                 string priceStr = price.Replace("￥", "");
-                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && PaymentConfig.TimeRemaining > new TimeSpan(0) && "a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && PaymentConfig.TimeRemaining > new TimeSpan(0) && "a".Equals(EasyPayHelper.Double12ActiveRole))
                 {
                     double.Parse(priceStr);
                     Price_average = $"原价￥{99}   ";

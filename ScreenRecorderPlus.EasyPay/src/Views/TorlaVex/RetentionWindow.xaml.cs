@@ -209,7 +209,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
 
                     }
                 }
-                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Double12ActiveRole))
                 {
                     tbFullMinus.Text = $"双12全场半价优惠";
                     tbCouponsText.Text = $"";
@@ -317,7 +317,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.TorlaVex
         }
         private void OnTick(object sender, EventArgs e)
         {
-            if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+            if ("a".Equals(EasyPayHelper.Double12ActiveRole))
             {
                 PaymentConfig.TimeRemaining = EasyPayHelper.SetLevenoUniConfigTimeSpan(EasyPayHelper.Double12EndTime);
 

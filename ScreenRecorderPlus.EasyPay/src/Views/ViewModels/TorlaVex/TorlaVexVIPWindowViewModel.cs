@@ -827,7 +827,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                             PaymentConfig.TimeRemaining = EasyPayHelper.SetLevenoUniConfigTimeSpan(Double12EndTime);
                             if (PaymentConfig.TimeRemaining > TimeSpan.Zero)
                             {
-                                if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                                if ("a".Equals(EasyPayHelper.Double12ActiveRole))
                                 {
                                     NoPromotionVisibility = Visibility.Collapsed;
                                     PromotionVisibility = Visibility.Collapsed;
@@ -875,7 +875,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
         /// </summary>
         private void TimeOnTick(object sender, EventArgs e)
         {
-            if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+            if ("a".Equals(EasyPayHelper.Double12ActiveRole))
             {
                 PaymentConfig.TimeRemaining = EasyPayHelper.SetLevenoUniConfigTimeSpan(EasyPayHelper.Double12EndTime);
             }
@@ -1206,7 +1206,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                 UsedPromotionVisibility = Visibility.Collapsed;
                 if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal)
                 { 
-                    if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                    if ("a".Equals(EasyPayHelper.Double12ActiveRole))
                 {
                     PaymentConfig.TimeRemaining = EasyPayHelper.SetLevenoUniConfigTimeSpan(Double12EndTime);
                     if (PaymentConfig.TimeRemaining > TimeSpan.Zero)
@@ -1234,7 +1234,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                     }
                     // This also recomputes the shared TimeRemaining from Double12EndTime, so later
                     // checks in this call see that value.
-                    if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                    if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Double12ActiveRole))
                     {
                         PaymentConfig.TimeRemaining = EasyPayHelper.SetLevenoUniConfigTimeSpan(Double12EndTime);
                         if (PaymentConfig.TimeRemaining > TimeSpan.Zero)
@@ -1295,7 +1295,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                     {
                         UsedPromotionVisibility = Visibility.Collapsed;
                     }
-                    if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                    if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal && "a".Equals(EasyPayHelper.Double12ActiveRole))
                     {
                         PaymentConfig.TimeRemaining = EasyPayHelper.SetLevenoUniConfigTimeSpan(Double12EndTime);
                         if (PaymentConfig.TimeRemaining > TimeSpan.Zero)
@@ -1339,7 +1339,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                 if (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal)
                 {
                     OriginalPrice = (SelectedProduct.ThisProduct.price + PREFERENTIALPRICE).ToString();
-                    if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+                    if ("a".Equals(EasyPayHelper.Double12ActiveRole))
                     {
                         if (PaymentConfig.TimeRemaining > TimeSpan.Zero)
                         {
@@ -1349,7 +1349,7 @@ namespace ScreenRecorderPlus.EasyPay.Views.ViewModels.TorlaVex
                 }
                 
             }
-            if ("a".Equals(EasyPayHelper.Rouble12ActiveRole))
+            if ("a".Equals(EasyPayHelper.Double12ActiveRole))
             {
                 if (selectedProduct.ThisProduct.buyCount == 3 && (PaymentConfig.ServicesPlatform == PayServicesPlatform.LenovoIntermodal))
                 {
